@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Plugin.Connectivity;
+
+
+namespace Churrasqueiro
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Churrasqueiro_ListaItens_Page : ContentPage
+    {
+    }
+}

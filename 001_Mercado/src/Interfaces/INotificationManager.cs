@@ -1,0 +1,9 @@
+namespace Mercado.Interfaces
+{
+    class INotificationManager
+    {
+        public INotificationManager()
+        {
+        }
+    }
+}
