@@ -14,9 +14,13 @@ namespace Mercado
         /// </summary>
         public static string url = "https://viacep.com.br/ws/{0}/json/";
         /// <summary>
-        /// ViaCEP search by address: {0} state, {1} city, {2} street.
+        /// CEP search by address: {0} state, {1} city, {2} street. The service's address is the setting
+        /// MERCADO_CEP, else the shop server's "ws/".
         /// </summary>
-        public static string url_BuscaCEPporLogradouro = "https://viacep.com.br/ws/{0}/{1}/{2}/json/";
+        public static string url_BuscaCEPporLogradouro
+        {
+            get { return (System.Environment.GetEnvironmentVariable("MERCADO_CEP") ?? BaseServer.UrlServidor.TrimEnd('/') + "/ws/") + "{0}/{1}/{2}/json/"; }
+        }
 
         public int Id { get; set; }
         public string Cep { get; set; }

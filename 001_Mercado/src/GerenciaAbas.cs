@@ -21,6 +21,8 @@ namespace Mercado
 
         List<Grid> Abas { get; set; }
 
+        public Color CorIndicador { get; set; }
+
         public GerenciaAbas(StackLayout abasPage, Grid IconsContainer, Grid indicadorAbaContainer, Color corIndicador)
         {
             iconDicionario = new List<string>() { "userData_icon64x.png",

@@ -247,9 +247,7 @@ namespace Mercado
 
         public bool PorGrupo_Macarrao()
         {
-            // Both entries are the same spelling, so "MACARRAO" without the tilde does not match
-            // this group.
-            string[] PALAVRAS_PARA_PESQUISA = { "MACARRÃO", "MACARRÃO", "MASSA" };
+            string[] PALAVRAS_PARA_PESQUISA = { "MACARRÃO", "MACARRAO", "MASSA" };
             return VerificaIgualdadeDeNomesNaPesquisa(PALAVRAS_PARA_PESQUISA);
         }
 

@@ -78,7 +78,7 @@ namespace Mercado
                         // The server's "result" boolean becomes the saved flag. A failed request
                         // makes e.Result throw, which stores false, so SetDispositivo sends again
                         // next time.
-                        StorageUsuario.IsAppIdOneSignalSalvoNoServido = JsonManager.DeserializeObject<bool>(e.Result, "result");
+                        StorageUsuario.IsAppIdOneSignalSalvoNoServido = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
                     }
                     catch (Exception)
                     {

@@ -16,12 +16,13 @@ namespace Mercado
         public StackLayout ContainerProduto_Main;
         public StackLayout Container_Info;
         public Label Quantidade_Label;
+        public static Color BackgroundColor { get; set; }
 
         public ItemGridContainer(Produto prod)
         {
             // Builds the product card either from a Produto or by looking up existing controls in
             // the page layout.
-            this.BackgroundColor = Stylesheet.DefaultBackgroundColor;
+            BackgroundColor = Stylesheet.DefaultBackgroundColor;
             this.Foto = new Image() { Source = prod.UrlFoto };
             // The label properties are not created in this constructor, so this assignment relies
             // on them already existing.
@@ -37,7 +38,7 @@ namespace Mercado
 
         public ItemGridContainer(Grid fist, StackLayout second)
         {
-            this.BackgroundColor = Stylesheet.DefaultBackgroundColor;
+            BackgroundColor = Stylesheet.DefaultBackgroundColor;
             this.Container = fist;
             this.ContainerProduto_Main = second;
 

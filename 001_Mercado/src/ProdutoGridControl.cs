@@ -53,6 +53,7 @@ namespace Mercado
         public bool SecaoIsExclusivo { get; set; } = false;
         public bool SecaoIsClube { get; set; } = false;
         public bool SecaoIsAtacado { get; set; } = false;
+        public Color Cor { get; set; }
 
         public ProdutoGridControl()
         {

@@ -146,8 +146,8 @@ namespace Mercado
         }
 
         /// <summary>
-        /// Null or whitespace input gives the default date. Any other text returns the stored
-        /// DataNascimento without parsing the argument.
+        /// Null, whitespace or unreadable input gives the default date; other text is the date it
+        /// holds.
         /// </summary>
         public static DateTime GetDataOrDefault(string data)
         {
@@ -161,7 +161,7 @@ namespace Mercado
             }
             else
             {
-                return DataNascimento.Date;
+                return DateTime.TryParse(data, out DateTime dataNascimento) ? dataNascimento.Date : DataDefault.Date;
             }
         }
 
