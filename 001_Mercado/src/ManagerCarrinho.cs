@@ -61,13 +61,11 @@ namespace Mercado
 
         public static void RemoveProdutoCarrinho(long id)
         {
-            // Removal does not step back the index, so when two entries share the Id, the one
-            // right after a removed entry is skipped.
             for (int index = 0; index < produtoViewModel_Carrinho.Produtos.Count; index++)
             {
                 if (id == produtoViewModel_Carrinho.Produtos[index].Id)
                 {
-                    produtoViewModel_Carrinho.Produtos.RemoveAt(index);
+                    produtoViewModel_Carrinho.Produtos.RemoveAt(index--);
                 }
             }
         }
