@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -49,6 +50,24 @@ namespace Mercado.Tests
             Assert.False(Cliente.ValidaEnderecoEmail("ana.mail.com"));
             Assert.True(Cliente.IsValidateNomeCompleto("Ana Maria"));
             Assert.False(Cliente.IsValidateNomeCompleto("Ana"));
+        }
+
+        [Fact]
+        public void Cliente_MascarasDeCpfCelularECartao()
+        {
+            Assert.Equal("111.444.777-35", Digitar(Cliente.MaskCPF, 14, "11144477735"));
+            Assert.Equal("111.44", Digitar(Cliente.MaskCPF, 14, "11144"));
+            Assert.Equal("(11) 98765-4321", Digitar(Cliente.Mask_TelefoneCelular, 15, "11987654321"));
+            Assert.Equal("4111 1111 1111 1111", Digitar(Cliente.MaskNumeroCartao, 19, "4111111111111111"));
+            Assert.Equal("12/29", Digitar(Cliente.MaskValidadeCartao, 5, "1229"));
+        }
+
+        static string Digitar(Func<Entry, TextChangedEventArgs, Entry> mascara, int maxLength, string texto)
+        {
+            var entry = new Entry { MaxLength = maxLength };
+            entry.TextChanged += (s, e) => mascara(entry, e);
+            entry.Text = texto;
+            return entry.Text;
         }
 
         [Fact]
