@@ -2,14 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using Mercado.Busca_Produto_Page;
-using Mercado.Pedido_Info_Page;
 using System.Net;
-using Mercado.Login_Page;
 using System.Threading;
-using Mercado.Comunicacao.Base;
-using Mercado.Comunicacao.Off_line;
-using Mercado.Comunicacao;
 using Plugin.Connectivity;
 
 
@@ -237,13 +231,13 @@ namespace Mercado
                         {
                             String url = "Pedidos.svc/getCupomVoucher";
 
-                            String messages = JsonManager.PostSerialize("cupom", new Mercado.Comunicacao.Parse.DCCupomVoucher()
+                            String messages = JsonManager.PostSerialize("cupom", new DCCupomVoucher()
                             {
                                 CodigoEmpresa = 6,
                                 CodigoUsuario = 31775,
                                 IsRetiradaEmLoja = false,
                                 NomeCupom = "cupomteste15"
-                            }, typeof(Comunicacao.Parse.DCCupomVoucher));
+                            }, typeof(DCCupomVoucher));
 
 
                             http = new BaseServer();

@@ -122,6 +122,7 @@ namespace Mercado
 
                         CategoriaGridViewModels categoriaGridViewModels = new CategoriaGridViewModels(new ProdutoGridControl(entidadeSecaoProdutos[c].NomeSecao, cor, true, PageAba.Main));
                         categoriaGridViewModels.ProdutoGrid.IdDepartamento = entidadeSecaoProdutos[c].CodDepartamento;
+                        categoriaGridViewModels.ProdutoGrid.IdGrupo = entidadeSecaoProdutos[c].CodGrupo;
 
                         categoriaGridViewModels.ProdutoGrid.Nomegrupo = entidadeSecaoProdutos[c].NomeSecao;
                         categoriaGridViewModels.ProdutoGrid.Cor = cor;

@@ -24,6 +24,7 @@ namespace Mercado
             NavigationPage.SetHasNavigationBar(this, false);
             NavigationPage.SetHasNavigationBar(this, false);
             CategoriasMasterDetailPage.pagina = this;
+            MasterPage.ListView.ItemSelected += ListView_ItemSelected;
 
         }
 
@@ -50,9 +51,10 @@ namespace Mercado
                                 AppData.produtoGridControl =
                                     new ProdutoGridControl(departamento.NomeDepartamento,
                                     Stylesheet.DefaultBackgroundColor, true, PageAba.None)
-                                    { IdDepartamento = departamento.CodDepartamento };
+                                    { IdDepartamento = departamento.CodDepartamento, Cor = Stylesheet.DefaultBackgroundColor,
+                                      SecaoIsOfertas = departamento.IsOferta, CodOfertaSecao = departamento.CodOferta };
                                 this.MainPageReference
-                                    .VejaMais_BarraMainPage_Clicked(AppData.produtoGridControl);
+                                    .OfertasGridView_Tapped(AppData.produtoGridControl, EventArgs.Empty);
                             }
                             // Clearing the selection lets the same department be chosen again; it
                             // is not cleared when offline.

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Plugin.Connectivity;
-using Mercado.Entidades;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -13,6 +12,191 @@ namespace Mercado
 {
     public partial class CategoriasMasterDetailPageMaster : ContentPage
     {
+        #region Variáveis globais
+        /// <summary>
+        /// O menu lateral em uso; as outras páginas o chamam por aqui.
+        /// </summary>
+        public static CategoriasMasterDetailPageMaster mainPage;
+
+        private BaseServer http;
+
+        // Departamentos do menu (servidor) e as ofertas da home listadas acima deles.
+        private List<EntidadeDepartamento> departamentos = new List<EntidadeDepartamento>();
+        private List<EntidadeDepartamento> departamentosOferta = new List<EntidadeDepartamento>();
+
+        // Horário de atendimento: EntidadeHorarioAtendimento.VariacaoMensal (1 a 5) marca o título e diz a semana do mês;
+        // a posição do item na lista diz o dia (domingo primeiro).
+        private string[] FlagVariacaoMensal = { "", "*", "**", "***", "****", "*****" };
+        private string[] variacaoMensal = { "", "no primeiro", "no segundo", "no terceiro", "no quarto", "no último" };
+        private string[] DiaSemana = { "domingo", "segunda-feira", "terça-feira", "quarta-feira", "quinta-feira", "sexta-feira", "sábado" };
+        #endregion
+
+        public CategoriasMasterDetailPageMaster()
+        {
+            InitializeComponent();
+            mainPage = this;
+            http = new BaseServer();
+
+            SetLabelsInfoLoja();
+            ManagerDesconectarUsusario();
+            GerenciaNotificacoesUsusario();
+            ManagerExistenciaFiliais();
+            SetAcessoPlataforma();
+            GetDepartamentoOuGrupo();
+
+            // Primeiro uso do app: a apresentação abre sobre a home.
+            if (Storage.IsApresentacao)
+                ShowApresentacao();
+        }
+
+        #region DEPARTAMENTOS
+        /// <summary>
+        /// Recarrega a lista de departamentos do menu lateral.
+        /// </summary>
+        public void GetDepartamentoOuGrupo()
+        {
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                new Thread(() =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        try
+                        {
+                            http.InicializaGET("Produtos.svc/getDepartamentos?codEmpresa=" + StorageEmpresa.IdEmpresa.ToString(), GetDepartamentoOuGrupo_DownloadStringCompleted);
+                        }
+                        catch (Exception)
+                        { }
+                    });
+                })
+                { IsBackground = true }.Start();
+            }
+        }
+
+        private void GetDepartamentoOuGrupo_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        {
+            new Thread(() =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    try
+                    {
+                        List<EntidadeDepartamento> result = JsonManager.DeserializeObject<List<EntidadeDepartamento>>(e.Result, "result") as List<EntidadeDepartamento>;
+                        if (result != null)
+                        {
+                            departamentos = result;
+                            SetDepartamentosListView();
+                        }
+                    }
+                    catch (Exception)
+                    { }
+                });
+            })
+            { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// As seções de oferta da home entram no topo da lista de departamentos.
+        /// </summary>
+        public void InsertOfertaDepartamentoHome(List<EntidadeDepartamento> ofertas)
+        {
+            departamentosOferta = ofertas ?? new List<EntidadeDepartamento>();
+            SetDepartamentosListView();
+        }
+
+        void SetDepartamentosListView()
+        {
+            List<EntidadeDepartamento> lista = new List<EntidadeDepartamento>(departamentosOferta);
+            lista.AddRange(departamentos);
+            ListView.ItemsSource = lista;
+        }
+
+        /// <summary>
+        /// null quando o departamento não está no menu.
+        /// </summary>
+        public EntidadeDepartamento GetDepartamento(int codDepartamento)
+        {
+            return departamentos.Find(d => d.CodDepartamento == codDepartamento);
+        }
+
+        public void AbreDepartamento(int codDepartamento, string nome)
+        {
+            if (CategoriasMasterDetailPage.pagina != null)
+            {
+                CategoriasMasterDetailPage.pagina.IsPresented = false;
+            }
+            if (MainPage.main != null)
+            {
+                MainPage.main.OfertasGridView_Tapped(new ProdutoGridControl(nome, Stylesheet.DefaultBackgroundColor, true, PageAba.None) { IdDepartamento = codDepartamento, Cor = Stylesheet.DefaultBackgroundColor }, EventArgs.Empty);
+            }
+        }
+        #endregion
+
+        public async void AbreAppReceitas()
+        {
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                await Navigation.PushAsync(new Receitas_Home_Page());
+            }
+            else
+            {
+                await DisplayAlert("Sem conexão com a internet", "Ative o Wi-Fi ou os dados da rede celular e tente novamente.", "Ok");
+            }
+        }
+
+        /// <summary>
+        /// Abre a informação pedida: horários, taxa, formas de pagamento, valor mínimo (página do site) ou cidades atendidas.
+        /// </summary>
+        public void AbreHorariosTaxas(string valor)
+        {
+            switch (valor)
+            {
+                case "HorariosAtendimento":
+                    RecuperaHorarioAtendimento();
+                    break;
+                case "HorariosEntrega":
+                    RecuperaHorarioEntrega();
+                    break;
+                case "TaxaEntrega":
+                    RecuperaTaxaEntrega();
+                    break;
+                case "FormasPagamento":
+                    OpenPage(new FormasPagamento_Page());
+                    break;
+                case "ValorMinimoCompra":
+                    RecuperaTaxaEntregaUrl();
+                    break;
+                case "CidadesAtendidas":
+                    RecuperaCidadeEntrega();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// "Trocar de loja" só aparece quando a empresa tem filiais.
+        /// </summary>
+        public void ManagerExistenciaFiliais()
+        {
+            SelecionarFilial_Grid.IsVisible = Storage.IsFilials;
+        }
+
+        public async void SetQuantidadeMensagemNaoLida()
+        {
+            int quantidade = await new GerenciaUsuarioOneSignal().GetQuantidadeNotificacoes();
+            Device.BeginInvokeOnMainThread(() => SetQuantidadeMensagemNaoLida(quantidade));
+        }
+
+        public void SetQuantidadeMensagemNaoLida(int quantidade)
+        {
+            QuantidadeMensagemNaoLida_Label.Text = quantidade.ToString();
+            QuantidadeMensagemNaoLida_Label.IsVisible = quantidade > 0;
+        }
+
+        public void SetColorBarraTituloMenu()
+        {
+            BarraTitulo_Menu_Grid.BackgroundColor = Stylesheet.DefaultBackgroundColor2;
+        }
+
         private void Churrasqueiro_TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             AbreAppChurrasqueiro();

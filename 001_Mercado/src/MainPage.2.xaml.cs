@@ -5,7 +5,6 @@ using System;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Mercado.AppResource;
 
 namespace Mercado
 {

@@ -1,5 +1,3 @@
-using Mercado.Banners;
-using Mercado.Control;
 using Mercado.Models;
 using Mercado.ViewModels;
 using Newtonsoft.Json;
@@ -21,7 +19,6 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace Mercado
 {
-    [XamlFilePath("Home Page\\MainPage.xaml")]
     public partial class MainPage : ContentPage
     {
         #region

@@ -1,5 +1,4 @@
 using Mercado.ViewModels;
-using c = Mercado.Controls;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -9,7 +8,6 @@ using System.Timers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Mercado.Models;
-using Mercado.Controls;
 using Xamarin.Forms.Xaml;
 using Plugin.Connectivity;
 

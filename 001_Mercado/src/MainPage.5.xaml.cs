@@ -1,5 +1,4 @@
 using Mercado.Models;
-using Mercado.Services;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Settings;
@@ -12,7 +11,6 @@ using Xamarin.Forms;
 
 namespace Mercado
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Home Page\\MainPage.xaml")]
     public partial class MainPage : ContentPage
     {
         private void Pesquisa_SearchBar_TextChanged(object sender, TextChangedEventArgs e)

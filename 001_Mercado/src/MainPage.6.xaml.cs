@@ -518,6 +518,7 @@ namespace Mercado
                             await DisplayAlert("Atenção", "Não foi possível carregar os produtos.", "Ok");
                         }
 
+                        IsPageOfertasToHome = true;
                         DialogProgress(false);
                     });
                 }

@@ -11,10 +11,6 @@ using System.Threading;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static System.Net.Mime.MediaTypeNames;
-using static Mercado.Entrada;
-using static Mercado.Read;
-using static Mercado.ToastMessage;
 
 namespace Mercado
 {
@@ -358,7 +354,7 @@ namespace Mercado
 		}
 
 		#region Secoes e Ofertas
-		private void OfertasGridView_Tapped(object sender, EventArgs e)
+		internal void OfertasGridView_Tapped(object sender, EventArgs e)
 		{
 			// The cast throws if the handler is attached to anything other than a
 			// ProdutoGridControl.
@@ -400,105 +396,6 @@ namespace Mercado
 				});
 
 			}) { IsBackground = true }.Start();
-		}
-
-		private void RecuperarTodasOfertas_Web(int secao)
-		{
-			try
-			{
-				WebClient client = new WebClient();
-
-				var url = new Uri(AppData.UrlApiRoot + "api/RecuperarTodasOfertasDaSecaoAsync?"
-															   + "idSecao=" + secao
-															   + "&idUsuario=" + Usuario.Logado.UsuarioAPP.Id
-															   + "&idEmpresa=" + Empresa.Logada.EmpresaGeradoraAppMobile.Id);
-
-				// The handler is attached before DownloadStringAsync starts the request, so the
-				// completion is not missed. If the download failed, reading e.Result throws, and
-				// the catch below turns that into an alert.
-				client.DownloadStringCompleted += new DownloadStringCompletedEventHandler((s, e) =>
-				{
-					Device.BeginInvokeOnMainThread(() =>
-					{
-						try
-						{
-							EntidadeSecaoProdutos secaoOuDadosFiliais = JsonManager.DeserializeObject<EntidadeSecaoProdutos>(e.Result, "result") as EntidadeSecaoProdutos;
-
-							if (secaoOuDadosFiliais != null)
-							{
-								if (secaoOuDadosFiliais.Produtos != null)
-								{
-									if (secaoOuDadosFiliais.Produtos.Count > 0)
-									{
-										// An existing grid control is reused. A new one is built
-										// from the returned section name and color only when none
-										// is set.
-										if (AppData.produtoGridControl == null)
-											AppData.produtoGridControl = new ProdutoGridControl(secaoOuDadosFiliais.NomeSecao, Color.FromHex(secaoOuDadosFiliais.CorSecao), false, PageAba.Tereceira);
-
-										paginacao_ScrollView.ScrollToAsync(0, 0, false);
-
-										// The converted list feeds the third page, which is shown
-										// while the second one is hidden.
-										ObservableCollection<Models.Produto> ofertas = AppData.Cast(secaoOuDadosFiliais.Produtos);
-
-										StartVejaMais(AppData.produtoGridControl, true);
-
-										SecondLayout.IsVisible = false;
-										TerceiraLayout.IsVisible = true;
-
-										AppData.StartTerceira();
-
-										AppData.Load_CategoriaGridViewModels_Terceiro(ofertas);
-										LoadProdutos(TerceiraLayout, AppData.lista_CategoriaGrid_Terceira, true);
-
-										// Only section names containing "OFERTA" are prefixed with
-										// the product count. For example, 12 products in a section
-										// named "OFERTAS" give the title "12 OFERTAS".
-										Title = secaoOuDadosFiliais.NomeSecao.Contains("OFERTA") ?
-												(secaoOuDadosFiliais.Produtos.Count.ToString() + " " + secaoOuDadosFiliais.NomeSecao) :
-												(secaoOuDadosFiliais.NomeSecao);
-
-										MaisCategorias_LayoutViewSecond_Grid.IsVisible = false;
-
-										UptadeDataOnBackPage();
-										GerenciarVisibilidadeBanner2(false);
-									}
-									else
-									{
-										DisplayAlert("Atenção", "Sem ofertas no momento.", "Ok");
-									}
-								}
-								else
-								{
-									DisplayAlert("Atenção", "Não foi possível recuperar os produtos em oferta.", "Ok");
-								}
-							}
-							else
-							{
-								DisplayAlert("Atenção", "Não foi possível recuperar os produtos em oferta.", "Ok");
-							}
-						}
-						catch (Exception ex)
-						{
-							DisplayAlert("Atenção", "Não foi possível recuperar os produtos em oferta." + "\n" + ex.Message, "Ok");
-						}
-
-						// This runs after success, empty result and error alike, so the progress
-						// dialog is always closed once the request completes.
-						IsPageOfertasToHome = true;
-						DialogProgress(false);
-					});
-				});
-
-				client.DownloadStringAsync(url);
-			}
-			catch (Exception ex)
-			{
-				// This only covers failures while building the URL or starting the request.
-				// Failures of the download itself arrive in the completion handler.
-				DialogProgress(false);
-			}
 		}
 		#endregion
 	}

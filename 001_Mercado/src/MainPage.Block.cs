@@ -1,8 +1,5 @@
 using System;
 using Mercado.Models;
-using Mercado.ModelRequest;
-using Mercado.ModelResult;
-using Mercado.Servidor;
 using Plugin.Connectivity;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
@@ -804,7 +801,7 @@ namespace Mercado
 										}
 										else
 										{
-											item.Produto.StartValues(model_.UnMedida, model_.Qtd);
+											item.Produto.StartValues(model_.UnMedida, model_.Qtd, 1, false);
 										}
 
 										item.Produto.Descricao = model_.Descricao;

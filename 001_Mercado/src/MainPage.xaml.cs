@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Mercado.EntidadesFiltro;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using Mercado.Entidades;
-using Mercado.Model;
-using Mercado.ModelView;
-using Mercado.Util;
 using Xamarin.Forms.Xaml;
 
 namespace Mercado
@@ -353,15 +348,15 @@ namespace Mercado
                 // offers.
                 if (produtoGridControl.CodGrupov0 == (int) Constantes.TipoGrupo.OFERTAS)
                 {
-                    RecuperarTodasOfertas_Web(AppData.produtoGridControl.IdDepartamento);
+                    RecuperarTodasOfertas_Web(produtoGridControl.CodOfertaSecao);
                 }
                 else if (produtoGridControl.CodGrupov0 == (int) Constantes.TipoGrupo.OFERTAS_EXCLUSIVAS)
                 {
-                    RecuperarTodasOfertas_Web(AppData.produtoGridControl.IdDepartamento);
+                    RecuperarTodasOfertas_Web(produtoGridControl.CodOfertaSecao);
                 }
                 else if (produtoGridControl.CodGrupov0 == (int) Constantes.TipoGrupo.OFERTAS_CLUBE)
                 {
-                    RecuperarTodasOfertas_Web(AppData.produtoGridControl.IdDepartamento);
+                    RecuperarTodasOfertas_Web(produtoGridControl.CodOfertaSecao);
                 }
                 else if (produtoGridControl.CodGrupov0 == (int) Constantes.TipoGrupo.OFERTAS_ATACADO)
                 {
@@ -640,6 +635,7 @@ namespace Mercado
         private bool controlaListaSugestoes;
         List<EntidadePesquisa> palavrasMaisPesquisadas = new List<EntidadePesquisa>();
         private bool IsPageOfertasToHome;
+        private bool IsRunning;
         private bool IsRecuperCarrinhoAtivado;
         private int IdCarrinhoTemporario;
         private int idGrupo;

@@ -55,6 +55,11 @@ namespace Mercado
         public bool SecaoIsAtacado { get; set; } = false;
         public Color Cor { get; set; }
 
+        /// <summary>
+        /// Marca do grupo (Constantes.TipoGrupo): numa seção de ofertas, o seu código de oferta; senão GRUPO.
+        /// </summary>
+        public int CodGrupov0 => (SecaoIsOfertas || SecaoIsExclusivo || SecaoIsClube || SecaoIsAtacado) ? CodOfertaSecao : (int)Constantes.TipoGrupo.GRUPO;
+
         public ProdutoGridControl()
         {
         }

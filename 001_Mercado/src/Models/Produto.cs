@@ -26,6 +26,7 @@ namespace Mercado.Models
         public int QtdInicial { get; set; }
         public int Qtd_Anterior { get; set; }
         public string UnMedida { get; set; }
+        public string UnidadeRelativoAoPreco => UnMedida;
         public int GramagemPadrao { get; set; }
         public int QuantPorCliente { get; set; }
         
