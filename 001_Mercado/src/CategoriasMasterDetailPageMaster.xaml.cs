@@ -44,9 +44,9 @@ namespace Mercado
             SetAcessoPlataforma();
             GetDepartamentoOuGrupo();
 
-            // Primeiro uso do app: a apresentação abre sobre a home.
+            // Primeiro uso do app: a apresentação abre sobre a home, depois que a página do menu entra na navegação.
             if (Storage.IsApresentacao)
-                ShowApresentacao();
+                Device.BeginInvokeOnMainThread(() => ShowApresentacao());
         }
 
         #region DEPARTAMENTOS

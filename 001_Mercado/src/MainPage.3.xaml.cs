@@ -276,7 +276,7 @@ namespace Mercado
                                 paginacao_ScrollView.ScrollToAsync(0, 0, false);
                                 ObservableCollection<Produto> listProduto = Cast(json);
 
-                                StartVejaMais(null, true);
+                                StartVejaMais(new ProdutoGridControl("Favoritos", Color.Purple, false), true);
                                 SecondLayout.IsVisible = true;
                                 TerceiraLayout.IsVisible = false;
                                 MaisCategorias_LayoutViewSecond_Grid.IsVisible = false;

@@ -283,6 +283,7 @@ namespace Mercado
                                         // The auxiliary group name is set before the request, so
                                         // the group view gets this title.
                                         AppData.produtoGridControl.NomegrupoAux = "Produtos";
+                                        pagina = 0;
                                         RecuperarProdutosGrupo_Web(idGrupo);
                                         break;
 

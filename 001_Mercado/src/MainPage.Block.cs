@@ -97,10 +97,10 @@ namespace Mercado
 				    Obs_Entry_Dialog.Unfocus();
 				    SetIconFavorito();
 
-				    preco_Dialog_Label.TextColor = Color.Blue;
 				    precoClube_Dialog_Label.TextColor = Color.Red;
 				    precoClube_Dialog_Label.FontSize = 18;
 				    preco_Risco_Dialog_Label.IsVisible = false;
+				    precoAntigo_Dialog_Label.IsVisible = true;
 
 				    if (produto.IsOfertaEspecial)
 				    {

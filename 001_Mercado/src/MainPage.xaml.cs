@@ -633,7 +633,7 @@ namespace Mercado
         private Grid GridCliked;
 
         private bool controlaListaSugestoes;
-        List<EntidadePesquisa> palavrasMaisPesquisadas = new List<EntidadePesquisa>();
+        List<EntidadePesquisa> palavrasMaisPesquisadas = null;
         private bool IsPageOfertasToHome;
         private bool IsRunning;
         private bool IsRecuperCarrinhoAtivado;
