@@ -1,5 +1,3 @@
-using Mercado.Banners;
-using Mercado.Control;
 using Mercado.Models;
 using Mercado.ViewModels;
 using Newtonsoft.Json;
@@ -21,7 +19,6 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace Mercado
 {
-    [XamlFilePath("Home Page\\MainPage.xaml")]
     public partial class MainPage : ContentPage
     {
         #region
@@ -279,7 +276,7 @@ namespace Mercado
                                 paginacao_ScrollView.ScrollToAsync(0, 0, false);
                                 ObservableCollection<Produto> listProduto = Cast(json);
 
-                                StartVejaMais(null, true);
+                                StartVejaMais(new ProdutoGridControl("Favoritos", Color.Purple, false), true);
                                 SecondLayout.IsVisible = true;
                                 TerceiraLayout.IsVisible = false;
                                 MaisCategorias_LayoutViewSecond_Grid.IsVisible = false;

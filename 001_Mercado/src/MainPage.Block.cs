@@ -1,8 +1,5 @@
 using System;
 using Mercado.Models;
-using Mercado.ModelRequest;
-using Mercado.ModelResult;
-using Mercado.Servidor;
 using Plugin.Connectivity;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
@@ -100,10 +97,10 @@ namespace Mercado
 				    Obs_Entry_Dialog.Unfocus();
 				    SetIconFavorito();
 
-				    preco_Dialog_Label.TextColor = Color.Blue;
 				    precoClube_Dialog_Label.TextColor = Color.Red;
 				    precoClube_Dialog_Label.FontSize = 18;
 				    preco_Risco_Dialog_Label.IsVisible = false;
+				    precoAntigo_Dialog_Label.IsVisible = true;
 
 				    if (produto.IsOfertaEspecial)
 				    {
@@ -804,7 +801,7 @@ namespace Mercado
 										}
 										else
 										{
-											item.Produto.StartValues(model_.UnMedida, model_.Qtd);
+											item.Produto.StartValues(model_.UnMedida, model_.Qtd, 1, false);
 										}
 
 										item.Produto.Descricao = model_.Descricao;
