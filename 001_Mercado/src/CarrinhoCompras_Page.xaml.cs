@@ -1,4 +1,3 @@
-using Mercado.Helper;
 using Mercado.Models;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Connectivity;
 using Mercado.ViewModels;
-using Mercado.Controls;
 
 namespace Mercado
 {
@@ -34,6 +32,7 @@ namespace Mercado
         public CarrinhoCompras_Page()
         {
             InitializeComponent();
+            Carrinho_ListView.ItemTemplate = new DataTemplate(new ItemCarrinhoTemplate().LoadDataTemplate);
             
             DeletaProduto_Dialog_Image.IsVisible = true;
 

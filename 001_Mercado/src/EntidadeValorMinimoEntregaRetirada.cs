@@ -19,6 +19,15 @@ namespace Mercado
         
         public List<EntidadeEndereco> Enderecos { get; set; }
         public List<EntidadeValorMinimiCompraCidadeEntrega> ValoresMinimiCompraCidadeEntrega { get; set; }
+
+        /// <summary>
+        /// Reads the reply of Empresa.svc/getValorMinimoEntregaRetiradaCidadesAsync ({"result": ...}); null when it cannot be read.
+        /// </summary>
+        public static EntidadeValorMinimoEntregaRetirada FromJson(string json)
+        {
+            return JsonManager.DeserializeObject<EntidadeValorMinimoEntregaRetirada>(json, "result") as EntidadeValorMinimoEntregaRetirada;
+        }
+
         #region Propriedades calculadas
 
         /// <summary>

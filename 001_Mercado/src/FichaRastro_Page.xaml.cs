@@ -78,7 +78,7 @@ namespace Mercado
             // saved when the item was tapped, and the cart manager is told to show that quantity
             // again.
             this.produto.Qtd = this.produto.Qtd_Anterior;
-            this.ManagerCarrinho.GetUpdateQtdProduto(this.produto);
+            ManagerCarrinho.GetUpdateQtdProduto(this.produto);
             this.ShowDialogProduto(false);
         }
 

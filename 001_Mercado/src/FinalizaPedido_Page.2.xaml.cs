@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Mercado
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FinalizaPedido_Page : ContentPage
     {
         #region METODOS
@@ -554,7 +553,7 @@ namespace Mercado
                         {
                             // The flag is reset before the request. Until the response arrives,
                             // the address handler treats the store as having no distance limit.
-                            this.IsLimeteDistanciaEntrega = false;
+                            IsLimeteDistanciaEntrega = false;
 
                             string url = http.GetUrl("Enderecos.svc/isLimiteDistanciEntrega?codEmpresa=" + StorageEmpresa.IdEmpresa.ToString());
 
@@ -578,7 +577,7 @@ namespace Mercado
         {
             // Cleared before parsing, so a failed or malformed response leaves the distance limit
             // off. The address is also not fetched then, because the call sits inside the try.
-            this.IsLimeteDistanciaEntrega = false;
+            IsLimeteDistanciaEntrega = false;
             new Thread(() =>
             {
                 Device.BeginInvokeOnMainThread
@@ -586,7 +585,7 @@ namespace Mercado
                 {
                     try
                     {
-                        this.IsLimeteDistanciaEntrega = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
+                        IsLimeteDistanciaEntrega = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
                         // Must follow the flag assignment, since the address handler reads
                         // IsLimeteDistanciaEntrega to decide whether to validate distance.
                         RecuperaEnderecoPrincipal_Usuario_Server();
@@ -629,13 +628,13 @@ namespace Mercado
         {
             // Starts as not allowed, so any error in the request or the parse counts the address
             // as outside the delivery range.
-            this.IsEnderecoPorDistaciaPermitido = false;
+            IsEnderecoPorDistaciaPermitido = false;
 
             try
             {
                 // Unlike the other handlers, this one is not marshalled to the main thread, yet it
                 // closes the progress dialog.
-                this.IsEnderecoPorDistaciaPermitido = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
+                IsEnderecoPorDistaciaPermitido = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
             }
             catch (Exception ex)
             {

@@ -1,5 +1,3 @@
-using Mercado.Enderecos;
-using Mercado.Model;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using System;
@@ -11,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Mercado
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FinalizaPedido_Page : ContentPage
     {
         #region "Resultado Voucher"
@@ -477,6 +474,7 @@ namespace Mercado
             enderecoViewModel = new EnderecoViewModel();
 
             InitializeComponent();
+            Horarios_ListView.ItemTemplate = CreateHorarioTemplate();
 
             NavigationPage.SetHasBackButton(this, true);
             NavigationPage.SetHasNavigationBar(this, true);

@@ -1,4 +1,3 @@
-using Mercado.View.Login;
 using Plugin.Connectivity;
 using System;
 using System.Collections.Generic;

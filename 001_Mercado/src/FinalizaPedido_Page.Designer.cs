@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Mercado
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FinalizaPedido_Page : ContentPage
     {
         private DataTemplate CreateHorarioTemplate()

@@ -25,6 +25,33 @@ namespace Mercado
         public static bool IsEnderecoPorDistaciaPermitido { get; set; }
         #endregion
 
+        #region Variáveis
+        private BaseServer http;
+        private EnderecoViewModel enderecoViewModel;
+        private FinalizaPedidoModel finalizaPedidoModel;
+        private GerenciaAbas abas;
+
+        private EntidadeFormaPagamento pagamentoSelecionadoNoLocal;
+        private EntidadeFormaPagamentoOnline pagamentoOnlineSelecionado;
+        private EntidadeFormaPagamentoOnline pagamentoOnlineDisponivel;
+        private EntidadeVoucherPessoa voucherPessoa;
+        private EntidadeTaxaEntrega entidadeTaxaEntrega;
+        private EntidadeEndereco enderecoSelecionado;
+        private EntidadeHorarioEntrega horarioSelecionado;
+        private DateTime dataHoraRetirada;
+        private EntidadeHorarioCalculado dataHorarioCalculadoRetirada;
+        private EntidadeDadosCartaoCredito dadosCartao;
+
+        // Células tocadas nas listas e o Label achado nelas por FindByName
+        private ViewCell FormaPagamento_viewCell, Horario_viewCell, Endereco_viewCell;
+        private Label NomePagamento, NomeHorario, NomeEndereco, NomeBairro;
+
+        private short? IdMensagemCasoFalteItemPedido;
+        private int CodigoPedidoRealizado;
+        private decimal ValorMinimiCompraEnderecoSelecionado;
+        private bool IsValorMinimoCompraAtingido;
+        #endregion
+
         #region Validação Controles
         /// <summary>
         /// The landline is optional. When filled, its trimmed text must be exactly MaxLength long,
@@ -116,6 +143,133 @@ namespace Mercado
             StorageUsuario.NomeCompleto = NomeCompleto_Entry.Text;
             StorageUsuario.TelefoneCelular = Cliente.RemoveMask(TelCelular_Entry.Text);
             StorageUsuario.TelefoneFixo = Cliente.RemoveMask(TelFixo_Entry.Text);
+        }
+
+        /// <summary>
+        /// Fills the personal-data tab from storage, with the same masks the sign-up page types.
+        /// </summary>
+        private void SetValuesUsuario()
+        {
+            Email_Entry.Text = StorageUsuario.Login ?? string.Empty;
+            Cliente.MaskCPF(Cpf_Entry, new TextChangedEventArgs(null, StorageUsuario.Cpf ?? string.Empty));
+            NomeCompleto_Entry.Text = StorageUsuario.NomeCompleto ?? string.Empty;
+            Cliente.Mask_TelefoneCelular(TelCelular_Entry, new TextChangedEventArgs(null, StorageUsuario.TelefoneCelular ?? string.Empty));
+            Cliente.Mask_TelefoneFixo(TelFixo_Entry, new TextChangedEventArgs(null, StorageUsuario.TelefoneFixo ?? string.Empty));
+        }
+
+        private void RecuperarUsuario_Web()
+        {
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                new Thread(() =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        try
+                        {
+                            string url = http.GetUrl(Cliente.UrlGetPessoa);
+                            string json_Entrada = JsonManager.PostSerialize("codPessoa", StorageUsuario.UserID, typeof(int));
+
+                            http.CreateWebClientPOST();
+                            http.proxy.UploadStringAsync(new Uri(url), "POST", json_Entrada);
+                            http.proxy.UploadStringCompleted += RespostaWeb_RecuperarUsuario;
+                        }
+                        catch (Exception)
+                        {
+
+                        }
+                    });
+                })
+                { IsBackground = true }.Start();
+            }
+        }
+
+        private void RespostaWeb_RecuperarUsuario(object sender, UploadStringCompletedEventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                try
+                {
+                    EntidadePessoa result = JsonManager.DeserializeObject<EntidadePessoa>(e.Result, "result") as EntidadePessoa;
+                    if (result != null)
+                    {
+                        SavarUsuario_ArmazenamentoLocal(result);
+                        SetValuesUsuario();
+                    }
+                    else
+                    {
+                        DisplayAlert("Atenção", "Não foi possível carregar o usuário.\n\nTente novamente mais tarde.", "Ok");
+                    }
+                }
+                catch (Exception)
+                {
+                    DisplayAlert("Atenção", "Não foi possível carregar o usuário.\n\nTente novamente mais tarde.", "Ok");
+                }
+            });
+        }
+
+        private void AtualizarUsuario_Web()
+        {
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                try
+                {
+                    // The fields this page does not show go as they are stored, so the update keeps them.
+                    DCPessoa dcPessoa = new DCPessoa()
+                    {
+                        Id = (StorageUsuario.UserID == "" ? 0 : int.Parse(StorageUsuario.UserID)),
+                        CPF = Cliente.RemoveMask(Cpf_Entry.Text),
+                        Nome = NomeCompleto_Entry.Text.Trim(),
+                        DataNascimento = StorageUsuario.GetDataManagerDefaultNull(),
+                        TelCelular = Cliente.RemoveMask(TelCelular_Entry.Text),
+                        TelFixo = Cliente.RemoveMask(TelFixo_Entry.Text),
+                        Email = Email_Entry.Text,
+                        Senha = StorageUsuario.Senha,
+                        IsParticiparClube = Storage.IsUsuarioParticipaClube,
+                        IsReceberPublicidade = StorageUsuario.IsReceberEmails,
+                        IdEmpresa = StorageEmpresa.IdEmpresa,
+                        Dispositivo = GetTipoDispositivo(),
+                    };
+                    string url = http.GetUrl(Cliente.UrlCadastrarAtualizar);
+                    string json_Entrada = JsonManager.PostSerialize("dcPessoa", dcPessoa, typeof(DCPessoa));
+
+                    http.CreateWebClientPOST();
+                    http.proxy.UploadStringAsync(new Uri(url), "POST", json_Entrada);
+                    http.proxy.UploadStringCompleted += RespostaWeb_AtualizarUsuario;
+                }
+                catch (Exception)
+                {
+                    DisplayAlert("Atenção", "Não foi possível atualizar o usuário.", "Ok");
+                }
+            }
+            else
+            {
+                DisplayAlert("Sem conexão com a internet", "Ative o Wi-Fi ou os dados da rede celular e tententes novamente.", "Ok");
+            }
+        }
+
+        private void RespostaWeb_AtualizarUsuario(object sender, UploadStringCompletedEventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                try
+                {
+                    // As on the sign-up page, -1 and above is success.
+                    int codPessoa = (int)JsonManager.DeserializeObject<int>(e.Result, "result");
+                    if (codPessoa >= -1)
+                    {
+                        SavarUsuario_ArmazenamentoLocal();
+                    }
+                    else
+                    {
+                        DisplayAlert("Atenção", "Não foi possível atualizar o usuário.\n\nTente novamente mais tarde.", "Ok");
+                    }
+                }
+                catch (Exception)
+                {
+                    DisplayAlert("Atenção", "Não foi possível atualizar o usuário.\n\nTente novamente mais tarde.", "Ok");
+                }
+            });
         }
 
         /// <summary>
