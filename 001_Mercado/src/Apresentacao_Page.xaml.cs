@@ -20,6 +20,7 @@ namespace Mercado
         public Apresentacao_Page()
         {
             InitializeComponent();
+            Filiais_ListView.ItemTemplate = CriarTemplateFiliais();
 
             NavigationPage.SetHasNavigationBar(this, false);
 

@@ -766,7 +766,7 @@ namespace Mercado
             {
                 DisplayAlert($"Bem-vindo ao {StorageEmpresa.NomeLoja}!", "Seu cadastro foi realizado com sucesso.\n\nAgora só falta o seu endereço.", "Ok");
 
-                Navigation.PushAsync(new CadastroEndereco_Page(settingsControl: true));
+                Navigation.PushAsync(new CadastroEndereco_Page(_novoCadastro: true));
             }
         }
         #endregion GERENCIA_LAYOUT_PAGES

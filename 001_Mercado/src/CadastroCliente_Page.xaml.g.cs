@@ -6,6 +6,36 @@ namespace Mercado
 {
     public partial class CadastroCliente_Page : ContentPage
     {
+        private Entry Cpf_Entry;
+        private Entry NomeCompleto_Entry;
+        private Entry DataNascimento_Entry;
+        private Entry TelCelular_Entry;
+        private Entry TelFixo_Entry;
+        private Entry Email_Entry;
+        private Label Senha_Titulo_Label;
+        private Entry Senha_Entry;
+        private Image Olho_Senha_Image;
+        private Label SenhaConfirma_Titulo_Label;
+        private Entry ConfirmaSenha_Entry;
+        private Image Olho_ConfirmarSenha_Image;
+        private Switch IsReceberEmail_Switch;
+        private Label IsReceberEmail_Label;
+        private StackLayout Clube_StackLayout;
+        private Switch IsPaticiparClube_Switch;
+        private Label PaticiparClube_Label;
+        private Label PaticiparClube2_Label;
+        private StackLayout TermosUso_Privacidade_Switchs_StackLayout;
+        private Switch IsTermosUso_Switch;
+        private Label IsTermosUso_Label;
+        private Label IsTermosUso2_Label;
+        private Switch IsPrivacidade_Switch;
+        private Label IsPrivacidade_Label;
+        private Label IsPrivacidade2_Label;
+        private StackLayout AuxiliaScroll_Container;
+        private Button Salvar_Button;
+        private Grid Progress_Dialog;
+        private ActivityIndicator Load_ActivityIndicator;
+
         private void InitializeComponent()
         {
             var corPlaceholder = Color.FromRgb(186, 186, 186);

@@ -1,7 +1,3 @@
-using Mercado.Custom_Layout;
-using Mercado.Function;
-using Mercado.Util;
-using Mercado.View.Conta;
 using Plugin.Connectivity;
 using System;
 using System.Collections.Generic;

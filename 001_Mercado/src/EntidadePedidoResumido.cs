@@ -13,5 +13,6 @@ namespace Mercado
         public string TotalPedido { get; set; }
         public bool IsRetirarLoja { get; set; }
         public string NomeStatusPedido { get; set; }
+        public Xamarin.Forms.Color CorStatusPedido { get; set; }
     }
 }

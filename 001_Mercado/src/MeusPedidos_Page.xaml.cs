@@ -1,5 +1,3 @@
-using Mercado.Helper;
-using Mercado.View;
 using Plugin.Connectivity;
 using System;
 using System.Collections.Generic;

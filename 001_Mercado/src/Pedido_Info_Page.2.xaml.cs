@@ -541,9 +541,8 @@ namespace Mercado
          TaxaEntregaOuRetirada_Titulo_label.Text = "Taxa de " + (pedido.IsRetirarLoja ? "retirada" : "entrega");
          Data_label.Text = pedido.DataPedido;
 
-         // A status of -1 with a non-empty reason shows the cancellation panel; this assumes
-         // MotivoCancelamento is not null.
-         if (pedido.StatusPedido == -1 && pedido.MotivoCancelamento.Length > 0)
+         // A status of -1 with a non-empty reason shows the cancellation panel.
+         if (pedido.StatusPedido == -1 && !string.IsNullOrEmpty(pedido.MotivoCancelamento))
          {
             MotivoCancelamento_StackLayout.IsVisible = true;
             MotivoCancelamento_Valor_label.Text = pedido.MotivoCancelamento;

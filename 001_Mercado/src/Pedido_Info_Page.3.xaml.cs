@@ -1,8 +1,6 @@
 using Xamarin.Forms;
-using Mercado.Model;
 
 using Xamarin.Forms.Xaml;
-using Mercado.Converter;
 
 namespace Mercado {
 	public partial class Pedido_Info_Page : ContentPage {

@@ -9,63 +9,14 @@ using Xamarin.Forms.Xaml;
 namespace Mercado
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("View\\Pedido\\Pedido_Info_Page.xaml")]
     public partial class Pedido_Info_Page : ContentPage
     {
         public static Boolean IsNewPedido = false;
 
-        private Label Situacao_label;
-        private StackLayout MotivoCancelamento_StackLayout;
-        private Label MotivoCancelamento_Valor_label;
-        private Label Data_label;
-        private Label ValorTotalSuaCompra_label;
-        private Label TaxaEntregaOuRetirada_Titulo_label;
-        private Label TaxaEntrega_label;
-        private StackLayout CupomDesconto_StackLayout;
-        private Label CupomDesconto_Valor_label;
-        private Label CupomDesconto_Mensagem_label;
-        private Label ValorTotalGeral_label;
-        private Label FormaPagamento_label;
-        private Label IsRetirarLoja_label;
-        private Grid AcoesPedido_Button;
-        private Label AcoesPedido_Text_Label;
-        private ListView Produtos_ListView;
-        private Grid Dialog_infoProduto;
-        private Grid BackButtom_Dialog_Image;
-        private StackLayout Estoque_StackLayout;
-        private Label Estoque_Label;
-        private Image CompartilhaProduto_Dialog_Image;
-        private Image FavoritoProduto_Dialog_Image;
-        private Image FotoProduto_Dialog_image;
-        private Image Foto_Clube_Image;
-        private Label NomeProduto_Dialog_Label;
-        private Label Descricao_Dialog_Label;
-        private Grid Container_PrecoAntigo;
-        private Label precoAntigo_Dialog_Label;
-        private Label preco_Dialog_Label;
-        private Label preco_Risco_Dialog_Label;
-        private StackLayout InfoPreco_Clube_Dialog_StackLayout;
-        private Label clienteClube_Dialog_Label;
-        private Label precoClube_Dialog_Label;
-        private StackLayout QtdTotal_Info_StackLayout;
-        private Label Qtd_Dialog_Label;
-        private Label PrecoTotal_Dialog_Label;
-        private StackLayout Observacao_Dialog_Container;
-        private Entry Obs_Entry_Dialog;
-        private Grid Botoes_Add_Grid;
-        private Button Menos_Button;
-        private Label Qtd_Add_Dialog_Label;
-        private Button Mais_Button;
-        private Grid Dialog_Cancelamento_Pedido;
-        private Grid Entrega_Button;
-        private Entry MensageCancelamento_Entry;
-        private Grid ConfirmaCacelamento_Pedido_Button;
-        private Grid Progress_Dialog;
-        private ActivityIndicator Load_ActivityIndicator;
-
         public Pedido_Info_Page()
         {
             InitializeComponent();
+            Produtos_ListView.ItemTemplate = CreateItemTemplate();
             Inicializa();
         }
 
@@ -171,9 +122,7 @@ namespace Mercado
                         produto.IdProdEmpresa = item.IdProdutoEmpresa;
                         produto.UrlFoto = item.UrlImagem;
                         produto.NomeProduto = item.NomeProduto;
-                        // This copies the field onto itself; the description shown in the dialog
-                        // comes from whatever GetProdutoResumido_Web fills in.
-                        produto.Descricao = produto.Descricao;
+                        produto.Descricao = item.DescricaoProduto;
                         produto.Preco = item.PrecoProduto;
                         produto.PrecoAntigo = item.PrecoRiscado;
                         produto.PrecoClube = item.PrecoClube;
