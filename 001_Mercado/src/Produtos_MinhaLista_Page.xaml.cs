@@ -1,4 +1,3 @@
-using Mercado.ModelAPI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

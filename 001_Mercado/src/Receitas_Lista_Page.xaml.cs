@@ -1,4 +1,3 @@
-using Mercado.BaseAcess;
 using Plugin.Connectivity;
 using System;
 using System.Collections.Generic;
