@@ -117,11 +117,9 @@ namespace Mercado
                             if (listaReceita.Count > 0)
                             {
                                 SetObjectGrid_Receita(listaReceita);
-                                // The service is asked for at most 25 items, so this branch only
-                                // runs if it returns more than requested; otherwise isScrolled
-                                // stays false after a scroll load and no further pages are
-                                // fetched.
-                                if (listaReceita.Count > qtdResult)
+                                // A full page of 25 means there may be more, so scrolling may
+                                // fetch the next one.
+                                if (listaReceita.Count >= qtdResult)
                                 {
                                     isScrolled = true;
                                 }
@@ -202,9 +200,9 @@ namespace Mercado
                             if (listaReceita.Count > 0)
                             {
                                 SetObjectGrid_Receita(listaReceita);
-                                // Same rule as the category listing: further search pages load
-                                // only when the service returns more than 25 items.
-                                if (listaReceita.Count > qtdResult)
+                                // Same rule as the category listing: a full page of 25 lets
+                                // the next search page load.
+                                if (listaReceita.Count >= qtdResult)
                                 {
                                     isScrolled = true;
                                 }
