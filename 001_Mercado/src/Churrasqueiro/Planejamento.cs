@@ -214,7 +214,7 @@ namespace Churrasqueiro
     #region Essenciais
     private void Essenciais()
     {
-      Fosforo = GetValueToExpressionTrue(Fosforo == 0, TotalConvidados / 150, 1);
+      Fosforo = GetValueToExpressionTrue(TotalConvidados / 150 == 0, TotalConvidados / 150, 1);
       // Charcoal and coarse salt scale only with the meat total, so they are zero when every guest
       // is vegetarian.
       Carvao = TotalCarne * 1.2;
