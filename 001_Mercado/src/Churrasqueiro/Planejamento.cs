@@ -223,7 +223,7 @@ namespace Churrasqueiro
       // Ice counts drinking adults plus all children, not every guest.
       Gelo = ((double)HomensQueBebe + (double)MulheresQueBebe + (double)Criancas) * TempoEvento;
 
-      Acucar = GetValueToExpressionTrue(IsItemSelecionado("Vodka"), (Vodka / 1 * .1 * TempoEvento), TotalConvidados * .02);
+      Acucar = GetValueToExpressionTrue(IsItemSelecionado("Vodka"), TotalConvidados * .02, Vodka / 1 * .1);
 
       AddValueItemChurrasco("Carvão", GetFormartKg(Carvao), "g");
       AddValueItemChurrasco("Fósforo (40un)", Fosforo.ToString(), "un");
