@@ -130,16 +130,16 @@ namespace Churrasqueiro
     }
 
     /// <summary>
-    /// Values below 1 are multiplied by 1000 and shown without decimals, others keep three
-    /// decimals. Example: 0.45 gives "450" and 2.5 gives "2.500", with the decimal separator
-    /// following the current culture.
+    /// Kilograms (or litres) become grams (or millilitres), the unit every caller appends, shown
+    /// without decimals. Example: 0.45 gives "450" and 2.5 gives "2.500", with the group
+    /// separator following the current culture.
     /// </summary>
     private string GetFormartKg(double valor)
     {
       if (valor * 1000 < 1000)
         return (valor * 1000).ToString("F0");
       else
-        return valor.ToString("F3");
+        return (valor * 1000).ToString("N0");
     }
 
     #region Bebidas
