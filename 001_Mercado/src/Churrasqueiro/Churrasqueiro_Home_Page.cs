@@ -45,7 +45,7 @@ namespace Churrasqueiro
         void StartValues()
         {
             Homens_Label.Text = Homem_Slider.Value.ToString();
-            Mulheres_Label.Text = Homem_Slider.Value.ToString();
+            Mulheres_Label.Text = Mulher_Slider.Value.ToString();
             Criancas_Label.Text = Crianca_Slider.Value.ToString();
 
         }
