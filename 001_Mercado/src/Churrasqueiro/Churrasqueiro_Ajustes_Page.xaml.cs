@@ -33,6 +33,10 @@ namespace Churrasqueiro
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    // A new plan starts from zero: a slider set to the value it already holds
+                    // raises no ValueChanged, so the counts are cleared here.
+                    HomensBebe = MulheresBebe = HomensVegeratiano = MulheresVegetarianas = CriancasVegetarianas = 0;
+
                     if(Churrasqueiro_Home_Page.H > 0)
                     {
                         //Qtds de Bebidas
@@ -53,8 +57,7 @@ namespace Churrasqueiro
                     }
                     else
                     {
-                        // With no men, the controls are hidden. HomensBebe is not touched here, so
-                        // it keeps whatever value it last had.
+                        // With no men, the controls are hidden.
                         HomensBebe_Control_Grid.IsVisible = false;
                         HomensVegetarianos_ControlGrid.IsVisible = false;
                     }
