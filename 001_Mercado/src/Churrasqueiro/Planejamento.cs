@@ -130,16 +130,16 @@ namespace Churrasqueiro
     }
 
     /// <summary>
-    /// Values below 1 are multiplied by 1000 and shown without decimals, others keep three
-    /// decimals. Example: 0.45 gives "450" and 2.5 gives "2.500", with the decimal separator
-    /// following the current culture.
+    /// Kilograms (or litres) become grams (or millilitres), the unit every caller appends, shown
+    /// without decimals. Example: 0.45 gives "450" and 2.5 gives "2.500", with the group
+    /// separator following the current culture.
     /// </summary>
     private string GetFormartKg(double valor)
     {
       if (valor * 1000 < 1000)
         return (valor * 1000).ToString("F0");
       else
-        return valor.ToString("F3");
+        return (valor * 1000).ToString("N0");
     }
 
     #region Bebidas
@@ -214,7 +214,7 @@ namespace Churrasqueiro
     #region Essenciais
     private void Essenciais()
     {
-      Fosforo = GetValueToExpressionTrue(Fosforo == 0, TotalConvidados / 150, 1);
+      Fosforo = GetValueToExpressionTrue(TotalConvidados / 150 == 0, TotalConvidados / 150, 1);
       // Charcoal and coarse salt scale only with the meat total, so they are zero when every guest
       // is vegetarian.
       Carvao = TotalCarne * 1.2;
@@ -223,7 +223,7 @@ namespace Churrasqueiro
       // Ice counts drinking adults plus all children, not every guest.
       Gelo = ((double)HomensQueBebe + (double)MulheresQueBebe + (double)Criancas) * TempoEvento;
 
-      Acucar = GetValueToExpressionTrue(IsItemSelecionado("Vodka"), (Vodka / 1 * .1 * TempoEvento), TotalConvidados * .02);
+      Acucar = GetValueToExpressionTrue(IsItemSelecionado("Vodka"), TotalConvidados * .02, Vodka / 1 * .1);
 
       AddValueItemChurrasco("Carvão", GetFormartKg(Carvao), "g");
       AddValueItemChurrasco("Fósforo (40un)", Fosforo.ToString(), "un");
