@@ -412,6 +412,10 @@ namespace Mercado
             // Publishes this instance through the static reference before loading starts, so
             // static callers can reach the page during StartHome.
             main = this;
+            // The taps of the dialog icons, the search back arrow and the carousel arrows are
+            // added once here; Load() runs again on every reload of the home.
+            SetEventLabels();
+            SetEventButtonsCarrousel();
             StartHome();
         }
 
@@ -469,8 +473,6 @@ namespace Mercado
                         produtoViewModel = AppData.produtoViewModel;
                         CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(Storage.CodigoDepartamento, StorageEmpresa.NomeLoja);
                     }
-
-                    SetEventLabels();
                 });
             }).Start();
 
@@ -479,7 +481,6 @@ namespace Mercado
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     RecuperarBanners_Web();
-                    SetEventButtonsCarrousel();
                 });
             }) { IsBackground = true }.Start();
         }

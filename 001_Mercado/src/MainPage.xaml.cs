@@ -53,6 +53,7 @@ namespace Mercado
         
         private void BannerMainCarrousel(int TimeNextBanner)
         {
+            var timerBanner = ++IdTimerBanner;
             IsBanners = carrousel.GetIsBanners();
             
             Caroussel_Container.IsVisible = IsBanners;
@@ -70,10 +71,12 @@ namespace Mercado
                     return;
                 }
 
-                // The callback returns true, so the timer repeats for as long as the app runs.
-                // Each call to this method that reaches this point starts another timer.
+                // The timer repeats until the next reload of the home counts another one.
                 Device.StartTimer(TimeSpan.FromSeconds(TimeNextBanner), () =>
                 {
+                    if (timerBanner != IdTimerBanner)
+                        return false;
+
                     // Image sources must be set on the main thread, so each tick posts the change
                     // there.
                     Device.BeginInvokeOnMainThread(() =>
@@ -613,6 +616,7 @@ namespace Mercado
         #region VARIAVEIS
         private bool isScrolled;
         public bool IsBanners;
+        private int IdTimerBanner;
         private Xamarin.Forms.ViewCell Departamento_viewCell;
         private Label NomeDepartamento = new Label();
         private bool IsMensagemCriticaMostradaHoje;

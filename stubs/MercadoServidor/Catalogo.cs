@@ -146,7 +146,7 @@ namespace MercadoServidor
         #region Produtos.svc
 
         /// <summary>The offer sections first (the app stops reading offers at the first other section), then the
-        /// departments of the home list, each with its first products.</summary>
+        /// departments of the home list, each with its first products and its first group with products ("VEJA MAIS").</summary>
         object GetHome(Requisicao r)
         {
             if (!Empresa(r.QInt("codEmpresa"))) return null;
@@ -154,7 +154,7 @@ namespace MercadoServidor
             var secoes = D.SecoesOferta.Select(s => SecaoOferta(s.Cod, 0, n)).ToList();
             foreach (var id in D.Home)
                 if (Departamento(id) is { } d)
-                    secoes.Add(Secao(d.Id, d.Nome, 0, 0, d.Nome, d.Cor, ProdutosDoDepartamento(d.Id).Take(n)));
+                    secoes.Add(Secao(d.Id, d.Nome, D.Grupos.Find(g => g.Dep == d.Id && D.Produtos.Any(p => p.Grupo == g.Id))?.Id ?? 0, 0, d.Nome, d.Cor, ProdutosDoDepartamento(d.Id).Take(n)));
             return secoes;
         }
 
