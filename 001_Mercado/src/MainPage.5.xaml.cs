@@ -183,9 +183,11 @@ namespace Mercado
                     mainScroll.ScrollToAsync(0, 0, false);
 
                     // Both the Second and Terceira lists are reset when going back home, because
-                    // neither belongs to the home view.
+                    // neither belongs to the home view; an emptied SecondLayout lets Back from a
+                    // later list return home.
                     AppData.StartSecond();
                     AppData.StartTerceira();
+                    SecondLayout.Children.Clear();
 
                     ShowDialogProduto(false);
 

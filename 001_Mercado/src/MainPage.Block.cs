@@ -327,6 +327,7 @@ namespace Mercado
 			NavigationPage.SetHasNavigationBar(this, true);
 			LayoutView_main.IsVisible = !LayoutView_main.IsVisible;
 			LayoutView_Second.IsVisible = !LayoutView_Second.IsVisible;
+			SecondLayout.Children.Clear();
 		}
 
 		//Deleta os produtos do carrinho de compras
