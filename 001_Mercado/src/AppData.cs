@@ -164,6 +164,8 @@ namespace Mercado
                     {
                         if (secaoProdutos != null)
                         {
+                            // Two home loads close together (first run) run this twice on one list.
+                            departamentosOferta = new List<EntidadeDepartamento>();
 
                             for (int c = 0; c < secaoProdutos.Count; c++)
                             {

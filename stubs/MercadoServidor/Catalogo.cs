@@ -177,20 +177,15 @@ namespace MercadoServidor
             return secoes;
         }
 
-        /// <summary>The department's offer pseudo-groups (only kinds it has), then its groups that have products.</summary>
+        /// <summary>The department's groups that have products (the app puts its offer pseudo-groups above them itself).</summary>
         object GetGruposComProdutos(Requisicao r)
         {
             var dep = r.QInt("codDepartamento");
             if (!Empresa(r.QInt("codEmpresa"))) return null;
-            var grupos = D.SecoesOferta.Where(s => ProdutosDoDepartamento(dep).Any(p => DoTipo(p, s.Cod))).Select(s => (object)new
-            {
-                CodGrupo = s.Cod, NomeGrupo = s.Nome, IsOferta = s.Cod == 0, IsOfertaExclusica = s.Cod == -1, IsOfertaClube = s.Cod == -2, IsOfertaAtacado = s.Cod == -3,
-            }).ToList();
-            grupos.AddRange(D.Grupos.Where(g => g.Dep == dep && D.Produtos.Any(p => p.Grupo == g.Id)).Select(g => (object)new
+            return D.Grupos.Where(g => g.Dep == dep && D.Produtos.Any(p => p.Grupo == g.Id)).Select(g => new
             {
                 CodGrupo = g.Id, NomeGrupo = g.Nome, IsOferta = false, IsOfertaExclusica = false, IsOfertaClube = false, IsOfertaAtacado = false,
-            }));
-            return grupos;
+            }).ToList();
         }
 
         /// <summary>One page (0-based) of a group; ordenacao 0 by name, 1 cheapest first, 2 dearest first.</summary>
