@@ -68,7 +68,7 @@ namespace Mercado
                 }
                 catch (Exception)
                 {
-                    MainPage.main.DialogProgress(false);
+                    DialogProgress(false);
 
                     DisplayAlert("Atenção", "Não foi possível recuperar as cidades que faz entrega.", "Ok");
                 }
@@ -110,15 +110,13 @@ namespace Mercado
                         {
                             DisplayAlert("Atenção", "Não foi possível recuperar as cidades que faz entrega.", "Ok");
                         }
-
-                        // The progress overlay stays up if deserialising throws, since this line
-                        // is skipped then.
-                        DialogProgress(false);
                     }
                     catch (Exception)
                     {
                         DisplayAlert("Atenção", "Não foi possível recuperar as cidades que faz entrega.", "Ok");
                     }
+
+                    DialogProgress(false);
                 });
             }).Start();
         }
@@ -307,7 +305,7 @@ namespace Mercado
                 // when nothing matches.
                 var cidadeEstado = cidadesEstadoEntrega.FirstOrDefault(c => c.Cidade.ToUpper() == cidade.ToUpper());
 
-                if (cidadeEstado.Cep != null && cidadeEstado.Cep.Length == 8)
+                if (cidadeEstado.Cep != null && cidadeEstado.Cep.Replace("-", "").Length == 8)
                 {
                     isCepBuscado = true;
 

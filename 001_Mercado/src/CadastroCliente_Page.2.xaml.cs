@@ -588,9 +588,8 @@ namespace Mercado
         }
         private bool IsValidateSenhaCount()
         {
-            // This minimum of 6 is fixed here and does not use caracterMinimoSenha, and spaces at
-            // either end are not counted.
-            return (Senha_Entry.Text.Trim().Length >= 6);
+            // Spaces at either end are not counted.
+            return (Senha_Entry.Text.Trim().Length >= caracterMinimoSenha);
         }
         private bool IsValidateSenhaEquals()
         {
@@ -665,6 +664,7 @@ namespace Mercado
 
         private void RecuperarUsuarioParaCamposDaPagina_ArmazenamentoLocal()
         {
+            Cpf_Entry.Text = StorageUsuario.Cpf;
             NomeCompleto_Entry.Text = StorageUsuario.NomeCompleto;
             TelCelular_Entry.Text = StorageUsuario.TelefoneCelular;
             TelFixo_Entry.Text = StorageUsuario.TelefoneFixo;

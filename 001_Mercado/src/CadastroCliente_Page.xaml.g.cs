@@ -68,6 +68,7 @@ namespace Mercado
                 PlaceholderColor = corPlaceholder,
                 ReturnType = ReturnType.Next
             };
+            NomeCompleto_Entry.Completed += Entry_Completed;
             NomeCompleto_Entry.Focused += Entry_Focused;
             NomeCompleto_Entry.Unfocused += Entry_Unfocused;
 
@@ -215,6 +216,9 @@ namespace Mercado
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
+            var clubeToque = new TapGestureRecognizer();
+            clubeToque.Tapped += PaticiparClube_TapGestureRecognizer_OnTapped;
+            PaticiparClube2_Label.GestureRecognizers.Add(clubeToque);
             Clube_StackLayout = new StackLayout { Orientation = StackOrientation.Horizontal, IsVisible = false };
             Clube_StackLayout.Children.Add(IsPaticiparClube_Switch);
             Clube_StackLayout.Children.Add(CriarGradeTexto(PaticiparClube_Label, PaticiparClube2_Label));

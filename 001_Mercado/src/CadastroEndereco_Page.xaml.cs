@@ -301,12 +301,12 @@ namespace Mercado
                         // Set after the check so that the next completion, from a typed CEP, is
                         // processed.
                         IsPrimeiraBuscaCep = false;
-                        DialogProgress(false);
                     }
                     catch (Exception exp)
                     {
 
                     }
+                    DialogProgress(false);
                 });
             })).Start();
 
@@ -630,7 +630,7 @@ namespace Mercado
                 }
                 catch (Exception ex)
                 {
-                    MainPage.main.DialogProgress(false);
+                    DialogProgress(false);
                     DisplayAlert("Atenção", "Não foi possível recuperar as cidades que faz entrega.", "Ok");
                 }
             }
