@@ -363,7 +363,7 @@ namespace Mercado
                 }
                 else if (produtoGridControl.CodGrupov0 == (int) Constantes.TipoGrupo.OFERTAS_ATACADO)
                 {
-                    RecuperarTodosProdutosOfertaDepartamento_Web(AppData.produtoGridControl.IdDepartamento, (int) Constantes.TipoOfertasSecaoDepartamento.ATACADO);
+                    RecuperarTodosProdutosOfertaDepartamento_Web(produtoGridControl.IdDepartamento, (int) Constantes.TipoOfertasSecaoDepartamento.ATACADO);
                 }
                 else if (produtoGridControl.CodGrupov0 < 0)
                 {

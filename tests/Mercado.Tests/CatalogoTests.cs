@@ -61,6 +61,12 @@ namespace Mercado.Tests
         {
             using (var app = Home())
             {
+                app.Executar("tap Next_Caroussel_ButtonGrid");
+                app.Executar("tap Caroussel_ImageControl");
+                app.Executar("back");
+                // The home's wholesale section: all of them, not those of the department seen before.
+                Assert.StartsWith("== MainPage \"Leve mais, pague menos\" ==", app.Executar("tap Leve mais, pague menos"));
+                app.Executar("back");
                 Assert.StartsWith("== MainPage \"Exclusivas do aplicativo\" ==", app.Executar("tap Exclusivas do aplicativo"));
                 Assert.DoesNotContain("Arroz Branco Tipo 1 5 kg", app.Tela);
                 app.Executar("back");
