@@ -16,10 +16,11 @@ namespace Mercado
 		}
 
 		/// <summary>
-		/// Throws when the list is empty.
+		/// Throws when the list is empty. The carousel starts again at the first banner (a reload of the home).
 		/// </summary>
 		public Image GetFistBanner()
 		{
+			Index = 0;
 			return new Image()
 			{
 				Source = new UriImageSource
