@@ -314,12 +314,11 @@ namespace Mercado
             // that are added later in this method.
             if (produto.QuantPorCliente > 0)
             {
+                // One flag per card, and the children count before the quantity bar is added below.
+                bool IsRunning = true;
+                int filhosAntesDaBarra = Main_StackLayout.Children.Count;
                 new Thread(() => 
                 {                   
-                    // IsRunning is a single member shared by every card, not one flag per product.
-                    // Any card whose callback adds its label clears it, which stops the polling
-                    // threads of all cards.
-                    IsRunning = true;
 
                     while (IsRunning)
                     {
@@ -331,16 +330,15 @@ namespace Mercado
                 }){IsBackground = true}.Start();
                 
                 // Runs on the background thread every second until the limit label is added. The
-                // UI callback only appends it when the card does not hold exactly four children,
-                // so the label is added once the card reaches a count other than four, and the
-                // loop then stops.
+                // UI callback only appends it once the quantity bar is in the card, and the loop
+                // then stops.
                 void LoadingController()
                 {
                     Device.BeginInvokeOnMainThread(()=>
                     {
                         // Counts the card's direct children at the moment the callback runs on the
                         // UI thread.
-                        if (Main_StackLayout.Children.Count != 4)
+                        if (Main_StackLayout.Children.Count > filhosAntesDaBarra)
                         {
                             Main_StackLayout.Children.Add(GetQuantidadePorClienteGrid(produto.QuantPorCliente,
                                 produto.UnidadeRelativoAoPreco));
@@ -392,17 +390,16 @@ namespace Mercado
         private Produto_ViewModel produtoViewModel { get; set; }
 
         /// <summary>
-        /// Only products with a positive quantity are added. The product is stored in this.produto
-        /// and its total is recalculated before it is handed to the cart.
+        /// Only products with a positive quantity are added. Its total is recalculated before it
+        /// is handed to the cart; the dialog's product (this.produto) is left as it is.
         /// </summary>
         void ManagerProdutoAddSalve(Grid MainGrid_Click, Models.Produto produto)
         {
             if (produto.Qtd > 0)
             {
                 MainGrid_Click.BackgroundColor = ItemGridContainer.BackgroundColor;
-                this.produto = produto;
-                this.produto.CalculaPrecoTotal();
-                ManagerCarrinho.AddProdutoCarrinho(this.produto);
+                produto.CalculaPrecoTotal();
+                ManagerCarrinho.AddProdutoCarrinho(produto);
             }
         }
 

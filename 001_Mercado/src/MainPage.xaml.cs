@@ -635,7 +635,6 @@ namespace Mercado
         private bool controlaListaSugestoes;
         List<EntidadePesquisa> palavrasMaisPesquisadas = null;
         private bool IsPageOfertasToHome;
-        private bool IsRunning;
         private bool IsRecuperCarrinhoAtivado;
         private int IdCarrinhoTemporario;
         private int idGrupo;
