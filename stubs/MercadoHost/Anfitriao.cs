@@ -46,6 +46,7 @@ namespace MercadoHost
             atual?.Parar();
             atual = this;
             var cultura = new CultureInfo("pt-BR");
+            cultura.NumberFormat.NumberDecimalDigits = 2; // the phone's pt-BR "N" has 2 decimals; ICU here gives 3
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = cultura;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = cultura;
             if (dados != null)
@@ -183,6 +184,7 @@ namespace MercadoHost
             {
                 foreach (var d in p.Descendants()) Vigiar(d);
                 p.IsPlatformEnabled = true;
+                if (p is FlyoutPage f) f.Flyout.IsPlatformEnabled = true; // rendered with its detail, drawer open or not
                 p.SendAppearing();
             }
             return true;

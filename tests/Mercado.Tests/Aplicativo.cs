@@ -37,11 +37,11 @@ namespace Mercado.Tests
         }
 
         /// <summary>A first run's presentation, as a user goes through it: its four pages, the first branch,
-        /// "ACEITAR E COMEÇAR". Returns the screen after it (the home).</summary>
+        /// "ACEITAR E COMEÇAR", back past the side menu's sign-in sheet. Returns the screen after it (the home).</summary>
         public string PassarApresentacao()
         {
             foreach (var comando in new[] { "tap apresentacao1.jpg", "tap apresentacao2.jpg", "tap apresentacao3.jpg",
-                "tap apresentacao4.jpg", "row Filiais_ListView 0", "tap ACEITAR E COMEÇAR" })
+                "tap apresentacao4.jpg", "row Filiais_ListView 0", "tap ACEITAR E COMEÇAR", "back" })
                 Executar(comando);
             return Tela;
         }
