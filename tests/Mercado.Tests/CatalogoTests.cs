@@ -84,7 +84,6 @@ namespace Mercado.Tests
             using (var app = Home())
             {
                 app.Executar("menu");
-                app.Executar("back");
                 Assert.Equal(4, Regex.Matches(app.Tela, "\"Ofertas da semana\"|\"Exclusivas do aplicativo\"|\"Preços do clube\"|\"Leve mais, pague menos\"").Count);
                 Assert.StartsWith("== MainPage \"Mercearia e Alimentos\" ==", app.Executar("row ListView 4"));
                 Assert.Contains("Arroz Integral 1 kg", app.Tela);
