@@ -164,7 +164,7 @@ namespace MercadoHost
                 if (mudou()) continue;
                 long quieto;
                 lock (trava) quieto = relogio.ElapsedMilliseconds - ultimaAtividade;
-                if (Volatile.Read(ref httpAtivos) > 0 || quieto < Quieto)
+                if (Volatile.Read(ref httpAtivos) > 0 || quieto < Quieto || OutrasThreadsTrabalhando())
                 {
                     a = Tirar(20);
                     if (a != null) Rodar(a);
@@ -172,6 +172,26 @@ namespace MercadoHost
                 }
                 return;
             }
+        }
+
+        /// <summary>
+        /// Whether a thread other than this one is running or waiting for a processor (state R in Linux's
+        /// /proc): an app thread between its request and its post, slow on a loaded machine.
+        /// </summary>
+        static bool OutrasThreadsTrabalhando()
+        {
+            if (!Directory.Exists("/proc/self/task")) return false;
+            int trabalhando = 0;
+            foreach (var tarefa in Directory.GetDirectories("/proc/self/task"))
+            {
+                try
+                {
+                    string stat = File.ReadAllText(Path.Combine(tarefa, "stat"));
+                    if (stat[stat.LastIndexOf(')') + 2] == 'R') trabalhando++;
+                }
+                catch (IOException) { }
+            }
+            return trabalhando > 1;
         }
 
         /// <summary>`wait`: the phone's clock moves on, firing the timers due in between.</summary>
