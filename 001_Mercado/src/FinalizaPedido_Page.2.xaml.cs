@@ -327,9 +327,7 @@ namespace Mercado
                         }
                         catch (Exception ex)
                         {
-                            // The alert mentions banners, but it only shows when building or
-                            // sending the pickup-time request fails.
-                            DisplayAlert("Atenção", "Não foi possível recuperar os Bannes.", "Ok");
+                            DisplayAlert("Atenção", "Não foi possível recuperar o horário de retirada.", "Ok");
                         }
                     })
                     ;}).Start();
@@ -356,7 +354,7 @@ namespace Mercado
                         if (this.dataHoraRetirada.Date == DateTime.Now.Date)
                             data = "Hoje";
                         if (this.dataHoraRetirada.Date == DateTime.Now.Date.AddDays(1))
-                            data = "Amanhão";
+                            data = "Amanhã";
 
                         //STRING HORÁRIO
                         horarioSelecionado = new EntidadeHorarioEntrega

@@ -21,6 +21,9 @@ namespace Mercado
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    // A coupon removed or refused since the last summary leaves no discount behind.
+                    DescontoVoucher = 0;
+                    Vouche_Resumo_Grid.IsVisible = false;
                     if (voucherPessoa != null && voucherPessoa.statusVoucher == StatusVoucher.ok)
                     {
                         switch (voucherPessoa.TipoDesconto)
@@ -91,24 +94,15 @@ namespace Mercado
 
                             case TipoDesconto.TaxaEntregaGratis:
                                 {
+                                    // The fee itself is kept: the coupon is its discount, so removing the
+                                    // coupon brings the fee back.
                                     if (finalizaPedidoModel.isRetiraLoja)
                                     {
-                                        // For pickup, the amount recorded as discounted is the
-                                        // convenience fee, but only the delivery fee entity is
-                                        // zeroed below.
                                         DescontoVoucher = CarrinhoCompras_Page.TaxaConvenienciaRetirada;
                                     }
                                     else
                                     {
                                         DescontoVoucher = entidadeTaxaEntrega.TaxaEntrega;
-                                    }
-
-                                    // The fee is zeroed on the shared entity, so
-                                    // GetValorCompraSomadoTaxa and GetPedido afterwards see a zero
-                                    // delivery fee and send it that way.
-                                    if (entidadeTaxaEntrega != null)
-                                    {
-                                        entidadeTaxaEntrega.TaxaEntrega = 0;
                                     }
 
                                     TaxaEntrega_valor_Label.Text = "Grátis!";
@@ -163,7 +157,7 @@ namespace Mercado
                 return 0;
             }
             else
-                return finalizaPedidoModel.tipoPagamento.SeuTroco - GetValorCompraSomadoTaxa();
+                return finalizaPedidoModel.tipoPagamento.SeuTroco - GetValorPagar();
         }
 
         private Decimal GetValorReceber()
@@ -171,8 +165,8 @@ namespace Mercado
             if (finalizaPedidoModel.tipoPagamento.SeuTroco <= 0)
             {
                 // With no cash amount given, the customer is taken to pay exactly the total with
-                // fee.
-                return GetValorCompraSomadoTaxa();
+                // fee, less the coupon.
+                return GetValorPagar();
             }
             return finalizaPedidoModel.tipoPagamento.SeuTroco;
         }
@@ -249,15 +243,14 @@ namespace Mercado
 
                 if ((m >= 1 && m <= 12))
                 {
-                    // Only the two-digit year is compared, so any month in the current year passes
-                    // even if that month has already passed.
-                    if (a >= DateTime.Now.Year % 100)
+                    // The card is good through the last day of its month.
+                    if (a > DateTime.Now.Year % 100 || (a == DateTime.Now.Year % 100 && m >= DateTime.Now.Month))
                     {
                         return true;
                     }
                     else
                     {
-                        DisplayAlert("DATA DE VALIDADE", "ANO de validade do cartão está vencido!", "OK");
+                        DisplayAlert("DATA DE VALIDADE", "Validade do cartão está vencida!", "OK");
                     }
                 }
                 else
@@ -345,9 +338,9 @@ namespace Mercado
                     return;
                 }
 
-                // The amount handed over must cover the purchase plus fee; an equal amount is
-                // accepted and gives zero change.
-                if (Money.GetDecimal(ValorPagar_Entry.Text) >= GetValorCompraSomadoTaxa())
+                // The amount handed over must cover the purchase plus fee, less the coupon; an equal
+                // amount is accepted and gives zero change.
+                if (Money.GetDecimal(ValorPagar_Entry.Text) >= GetValorPagar())
                 {
                     pagamentoSelecionadoNoLocal.SeuTroco = Money.GetDecimal(ValorPagar_Entry.Text);
                     Dialog_infoProduto.IsVisible = false;
@@ -381,6 +374,24 @@ namespace Mercado
             // A delivery order whose fee entity is not loaded yet totals 0, which makes every cash
             // amount pass the check in Aceitar_Button_Clicked.
             return 0;
+        }
+
+        /// <summary>
+        /// What the customer pays: purchase plus fee, less the valid coupon (at least zero).
+        /// </summary>
+        private Decimal GetValorPagar()
+        {
+            decimal desconto = 0;
+            if (voucherPessoa != null && voucherPessoa.statusVoucher == StatusVoucher.ok)
+            {
+                switch (voucherPessoa.TipoDesconto)
+                {
+                    case TipoDesconto.Percentual: desconto = ManagerCarrinho.GetPrecoTotalProduto_Carrinho() * voucherPessoa.PercentualDesconto / 100; break;
+                    case TipoDesconto.Valor: desconto = voucherPessoa.ValorDesconto; break;
+                    case TipoDesconto.TaxaEntregaGratis: desconto = GetValorCompraSomadoTaxa() - ManagerCarrinho.GetPrecoTotalProduto_Carrinho(); break;
+                }
+            }
+            return Math.Max(0, GetValorCompraSomadoTaxa() - desconto);
         }
 
         private void ValorPagar_Entry_Completed(object sender, EventArgs e)

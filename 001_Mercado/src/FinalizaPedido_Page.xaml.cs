@@ -293,9 +293,9 @@ namespace Mercado
 
             if (pagamentoSelecionadoNoLocal != null)
             {
-                // The total includes the fee. "N" gives two decimals with the culture's
-                // separators, so 1234.5 shows as "1.234,50" under pt-BR.
-                Total_Dialog_label.Text = "R$ " + GetValorCompraSomadoTaxa().ToString("N");
+                // The total includes the fee, less the coupon. "N" gives two decimals with the
+                // culture's separators, so 1234.5 shows as "1.234,50" under pt-BR.
+                Total_Dialog_label.Text = "R$ " + GetValorPagar().ToString("N");
 
                 // Only a payment whose name is exactly "Dinheiro" opens the change dialog, and the
                 // name match is case-sensitive.
@@ -339,9 +339,12 @@ namespace Mercado
 
         private void Cupom_Voucher_Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Clearing the coupon text hides the last validation result.
+            // Clearing the coupon text removes the coupon and hides the last validation result.
             if (Cupom_Voucher_Entry != null && Cupom_Voucher_Entry.Text.Length == 0)
+            {
+                voucherPessoa = null;
                 Resultado_VerificaCodigoCupom_Grid.IsVisible = false;
+            }
         }
         #endregion
         private void IsCpfNota_Switch_Toggled(object sender, ToggledEventArgs e)
