@@ -8,7 +8,7 @@ namespace MercadoServidor
     public partial class Estado
     {
         /// <summary>Decrypts "dados" with the app's own Criptografia, reads the card (EntidadeDadosCartaoCredito) and
-        /// approves it when number, name, code and a not past MM/YY expiry are there; the approval is kept for the cart.</summary>
+        /// approves it when a number with a valid check digit, name, code and a not past MM/YY expiry are there; the approval is kept for the cart.</summary>
         public object SetPagamento(Requisicao r)
         {
             string numero = null, nome = null, validade = null, cv = null;
@@ -35,6 +35,7 @@ namespace MercadoServidor
 
             string motivo = null;
             if (Digitos(numero).Length == 0) motivo = "Número do cartão não informado";
+            else if (!Luhn(Digitos(numero))) motivo = "Número do cartão inválido";
             else if (string.IsNullOrWhiteSpace(nome)) motivo = "Nome do titular não informado";
             else if (string.IsNullOrWhiteSpace(cv)) motivo = "Código de segurança não informado";
             else if (!DateTime.TryParseExact((validade ?? "").Trim(), "MM/yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var mes))
@@ -45,6 +46,9 @@ namespace MercadoServidor
             PagamentosAprovados[pedido] = total;
             return new { IsAprovado = true, Motivo = "Pagamento aprovado" };
         }
+
+        /// <summary>The card number's check digit (mod 10), as an operator checks it before anything else.</summary>
+        static bool Luhn(string d) => d.Reverse().Select((c, i) => (c - '0') * (i % 2 == 1 ? 2 : 1)).Sum(x => x > 9 ? x - 9 : x) % 10 == 0;
 
         static string Texto(JsonElement e) => e.ValueKind == JsonValueKind.String ? e.GetString() : null;
 
