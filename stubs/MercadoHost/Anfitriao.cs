@@ -46,6 +46,7 @@ namespace MercadoHost
             atual?.Parar();
             atual = this;
             var cultura = new CultureInfo("pt-BR");
+            cultura.NumberFormat.NumberDecimalDigits = 2;   // Android's pt-BR; this machine's ICU data gives 3 ("24,900")
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = cultura;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = cultura;
             if (dados != null)
