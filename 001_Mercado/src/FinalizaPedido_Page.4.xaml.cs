@@ -385,6 +385,11 @@ namespace Mercado
                             StoragePedido.IdCarrinho = 0;
                             ComentarioPedidoRealizado_Entry.Text = "";
                         }
+                        else
+                        {
+                            // A refusal (below 0) is told like a failure, not left silent.
+                            DisplayAlert("Atenção", "Não foi possível enviar o pedido.", "Ok");
+                        }
                     }
                     catch (Exception)
                     {
