@@ -112,7 +112,7 @@ namespace MercadoServidor
         object GetTelefonesFilial(Requisicao r) => Filial(r.QInt("codFilial")) is { } f ? new { FixoTelefone = f.TelFixo ?? "", CelularTelefone = f.TelCelular ?? "" } : null;
 
         object GetCidadesEstadoEntrega(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null
-            : D.Cidades.Select(c => new { c.Cep, Cidade = c.Nome, Estado = c.Uf }).ToList();
+            : D.Cidades.Select(c => new { Cep = c.Cep == null ? null : CepFormatado(c.Cep), Cidade = c.Nome, Estado = c.Uf }).ToList();
 
         object GetBanners(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null : D.Banners.Select(b => new
         {
