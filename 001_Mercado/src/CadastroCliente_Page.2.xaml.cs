@@ -707,6 +707,7 @@ namespace Mercado
             if (StorageUsuario.UserID == "")
             {
                 IsLiberarValidacaoCpfExistente = true;
+                Login_Page.IsLogin = false;
                 Cpf_Entry.Focus();
             }
             else

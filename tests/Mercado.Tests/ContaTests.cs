@@ -70,6 +70,8 @@ namespace Mercado.Tests
                 var tela = Executar(app, "type Senha_Entry abcd1234", "type ConfirmaSenha_Entry abcd1234", "tap Salvar_Button");
                 Assert.StartsWith("== CadastroEndereco_Page", tela);
                 Assert.Contains("\"Seu cadastro foi realizado com sucesso.\\n\\nAgora só falta o seu endereço.\"", tela);
+                // Logged in: the menu's "Meus dados" opens the new person's data (not a second registration).
+                Assert.StartsWith("== CadastroCliente_Page \"Meus dados\"", Executar(app, "answer Ok", "answer NÃO", "back", "menu", "tap Meus dados"));
             }
         }
 
