@@ -44,14 +44,9 @@ namespace Mercado
                 {
                     ImagemDialogo.AtualizarTamanhoImagem(FotoProduto_Dialog_image, Foto_Clube_Image);
 
-                    // produtoViewModel is still null at this point unless CreateObjets has already
-                    // run, so this first call changes no visibility.
-                    this.IsManagerCarrinhoVazio();
-
                     this.SetEventLabels();
 
-                    // Loading must come before the empty-cart check can mean anything, because
-                    // this is what assigns produtoViewModel.
+                    // Loading assigns produtoViewModel; CreateObjets then switches the empty-cart panel.
                     this.GerenciaCarregarProdutosCarrinhoDoServidor();
 
                     this.GerenciaCarregamentoImagemClube();
@@ -204,6 +199,7 @@ namespace Mercado
             //tenho que fazer isso porque caso contrário a função dele ficar sendo chamada várias vezes não irei perder os valores obtidos da web
             Carrinho_ListView.ItemsSource = null;
             Carrinho_ListView.ItemsSource = produtoViewModel.Produtos;
+            this.IsManagerCarrinhoVazio();
         }
 
         /// <summary>

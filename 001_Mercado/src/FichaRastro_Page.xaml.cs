@@ -692,8 +692,7 @@ Sua compra ficará disponível para retirada até 24 horas após a confirmação
                             this.Container_PrecoAntigo.IsVisible = false;
                         }
 
-                        // The total is recalculated last so it reflects any quantity clamp made
-                        // inside NotaEstoqueBaixo.
+                        // The total is recalculated last, for the price the branches above apply.
                         produto.CalculaPrecoTotal();
                         this.SetProdutoInDialog_QtdPreco();
                     }
@@ -729,9 +728,6 @@ Sua compra ficará disponível para retirada até 24 horas após a confirmação
             this.Estoque_StackLayout.IsVisible = false;
             if (produto != null)
             {
-                // Called for its side effect: on a gram product at or over stock it rewrites
-                // produto.Qtd to the stock before the dialog labels are filled.
-                this.IsEstoqueValidoComprar();
                 // The low-stock note appears only for stock above zero and at or under the app
                 // threshold. Zero stock shows nothing here.
                 if (produto.Estoque > 0 && produto.Estoque <= AppData.QuantidadeMinEstoqueAparecer)

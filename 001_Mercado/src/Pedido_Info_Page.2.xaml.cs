@@ -481,7 +481,7 @@ namespace Mercado
          DCProdutoFavorito _DCProdutoFavorito = new DCProdutoFavorito
          {
             IdUsuario = StorageUsuario.GetUserId(),
-            IdProdutoEmpresa = (int)produto.Id
+            IdProdutoEmpresa = (int)produto.IdProdEmpresa
          };
          return _DCProdutoFavorito;
       }

@@ -118,7 +118,7 @@ namespace Mercado
                         // assignments depend on the two branches above covering every type the
                         // server sends.
                         produto.IdProdutoGenerico = item.IdProdutoGenerico;
-                        produto.Id = item.IdProdutoEmpresa;
+                        produto.Id = item.IdProdutoGenerico;
                         produto.IdProdEmpresa = item.IdProdutoEmpresa;
                         produto.UrlFoto = item.UrlImagem;
                         produto.NomeProduto = item.NomeProduto;
