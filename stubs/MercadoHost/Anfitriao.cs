@@ -46,6 +46,7 @@ namespace MercadoHost
             atual?.Parar();
             atual = this;
             var cultura = new CultureInfo("pt-BR");
+            cultura.NumberFormat.NumberDecimalDigits = 2;   // Android's pt-BR; this machine's ICU data gives 3 ("24,900")
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = cultura;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = cultura;
             if (dados != null)
@@ -258,7 +259,7 @@ namespace MercadoHost
             // two buttons or an action sheet take `answer` (or back) first.
             if (dialogos.Count > 0 && verbo != "answer" && verbo != "show" && verbo != "back" && verbo != "quit")
             {
-                if (dialogos[0] is AlertArguments a && a.Accept == null) { Responder(a.Cancel); laco.AteOcioso(Atualizar); }
+                if (dialogos[0] is AlertArguments a && a.Accept == null) { Responder(a.Cancel); laco.AteOcioso(Atualizar); laco.Postar(() => { }); }   // the command's own quiet time starts now
                 else throw new Falha("a dialog is open: answer it first");
             }
 
