@@ -151,7 +151,7 @@ namespace MercadoHost
                     return "ALERT " + A(a.Title) + " " + A(a.Message) + (a.Accept == null ? "" : " [" + a.Accept + "]") + " [" + a.Cancel + "]\n";
                 case ActionSheetArguments s:
                     return "SHEET " + A(s.Title) + string.Concat(new[] { s.Destruction }.Concat(s.Buttons ?? new string[0]).Concat(new[] { s.Cancel })
-                        .Where(b => b != null).Select(b => " [" + b + "]")) + "\n";
+                        .Where(b => b != null).Select(b => " [" + b.Replace("\n", "\\n") + "]")) + "\n";   // an option of several lines: its \n shown as in ALERT
                 default: return "";
             }
         }
@@ -408,7 +408,7 @@ namespace MercadoHost
             {
                 var s = (ActionSheetArguments)d;
                 var opcao = texto == null ? s.Cancel
-                    : new[] { s.Cancel, s.Destruction }.Concat(s.Buttons ?? new string[0]).FirstOrDefault(b => Tela.Igual(b, texto))
+                    : new[] { s.Cancel, s.Destruction }.Concat(s.Buttons ?? new string[0]).FirstOrDefault(b => Tela.Igual(b, texto) || Tela.Igual(b?.Replace("\n", "\\n"), texto))
                       ?? throw new Falha("the sheet has no option " + texto);
                 s.SetResult(opcao);
             }
