@@ -151,7 +151,7 @@ namespace MercadoHost
                     return "ALERT " + A(a.Title) + " " + A(a.Message) + (a.Accept == null ? "" : " [" + a.Accept + "]") + " [" + a.Cancel + "]\n";
                 case ActionSheetArguments s:
                     return "SHEET " + A(s.Title) + string.Concat(new[] { s.Destruction }.Concat(s.Buttons ?? new string[0]).Concat(new[] { s.Cancel })
-                        .Where(b => b != null).Select(b => " [" + b + "]")) + "\n";
+                        .Where(b => b != null).Select(b => " [" + b.Replace("\n", "\\n") + "]")) + "\n";   // an option of several lines: its \n shown as in ALERT
                 default: return "";
             }
         }
@@ -260,7 +260,7 @@ namespace MercadoHost
             // two buttons or an action sheet take `answer` (or back) first.
             if (dialogos.Count > 0 && verbo != "answer" && verbo != "show" && verbo != "back" && verbo != "quit")
             {
-                if (dialogos[0] is AlertArguments a && a.Accept == null) { Responder(a.Cancel); laco.AteOcioso(Atualizar); }
+                if (dialogos[0] is AlertArguments a && a.Accept == null) { Responder(a.Cancel); laco.AteOcioso(Atualizar); laco.Postar(() => { }); }   // the command's own quiet time starts now
                 else throw new Falha("a dialog is open: answer it first");
             }
 
@@ -413,7 +413,7 @@ namespace MercadoHost
             {
                 var s = (ActionSheetArguments)d;
                 var opcao = texto == null ? s.Cancel
-                    : new[] { s.Cancel, s.Destruction }.Concat(s.Buttons ?? new string[0]).FirstOrDefault(b => Tela.Igual(b, texto))
+                    : new[] { s.Cancel, s.Destruction }.Concat(s.Buttons ?? new string[0]).FirstOrDefault(b => Tela.Igual(b, texto) || Tela.Igual(b?.Replace("\n", "\\n"), texto))
                       ?? throw new Falha("the sheet has no option " + texto);
                 s.SetResult(opcao);
             }
