@@ -14,7 +14,7 @@ namespace Mercado
     /// </summary>
     public enum StatusPedido
     {
-        None = -2, Cancelado = -1, Pendente = 0, Recebido = 1, Entregar_Retirar = 2, EmTransito = 2, Concluido = 3
+        None = -2, Cancelado = -1, Pendente = 0, EmTransito = 0, Recebido = 1, Entregar_Retirar = 2, Concluido = 3
     }
 
     public enum StatusAba
