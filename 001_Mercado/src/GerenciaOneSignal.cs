@@ -68,9 +68,9 @@ namespace Mercado
         {
             if (result != null && IsNotificacaoNaoNull(result.notification))
             {
+                ConsultaParametroDaNotificacao(result.notification);
                 // A blank or null title falls back to the store name.
                 SetTituloPushChicado(result.notification.title);
-                ConsultaParametroDaNotificacao(result.notification);
 
                 if (IsAppAberto())
                 {
