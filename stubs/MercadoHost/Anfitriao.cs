@@ -183,8 +183,6 @@ namespace MercadoHost
             {
                 foreach (var d in p.Descendants()) Vigiar(d);
                 p.IsPlatformEnabled = true;
-                // The side menu is rendered with its page even while closed: its alerts show too.
-                if (p is FlyoutPage f) f.Flyout.IsPlatformEnabled = true;
                 p.SendAppearing();
             }
             return true;
