@@ -19,6 +19,10 @@ namespace MercadoServidor
             ["Empresa.svc/getTermoDeUsoClubeDesconto"] = GetClubeDesconto,
             ["Empresa.svc/getValorMinimoEntregaRetiradaCidadesAsync"] = GetValorMinimoEntregaRetiradaCidades,
             ["Empresa.svc/getStatusModuloVoucher"] = r => Empresa(r.QInt("idEmpresa")) && D.Empresa.ModuloVoucher,
+            ["Empresa.svc/getHorariosAtendimento"] = GetHorariosAtendimento,
+            ["Empresa.svc/getHorariosEntrega"] = GetHorariosEntregaEmpresa,
+            ["Empresa.svc/getTaxaEntrega"] = GetTaxaEntrega,
+            ["Empresa.svc/setAcessoPlataforma"] = r => { Acessos.Add((r.Int("id_empresa"), r.Int("id_usuario"), r.Int("id_plataforma"))); return Empresa(r.Int("id_empresa")); },
 
             ["Produtos.svc/getHome"] = GetHome,
             ["Produtos.svc/getDepartamentos"] = r => Empresa(r.QInt("codEmpresa")) ? D.Departamentos.Select(d => new { CodDepartamento = d.Id, NomeDepartamento = d.Nome }).ToList() : null,
@@ -140,6 +144,25 @@ namespace MercadoServidor
                 ValoresMinimiCompraCidadeEntrega = D.Cidades.Select(c => new { IdCidade = c.Id, IsCidadePrincipal = c == principal, ValorMinimoCompra = c.Minimo }).ToList(),
             };
         }
+
+        static string Dia(int d) => char.ToUpper(PtBr.DateTimeFormat.DayNames[d][0]) + PtBr.DateTimeFormat.DayNames[d][1..];
+
+        /// <summary>The branch's hours, one title a weekday from Sunday (the app takes the day from the position).
+        /// A day open only in one week of the month (Mensal: weekday -> 1..5) gets that many "*" and VariacaoMensal.</summary>
+        object GetHorariosAtendimento(Requisicao r) => Filial(r.QInt("codFilial")) is not { } f ? null : Enumerable.Range(0, 7).Select(d => new
+        {
+            Titulo = $"{Dia(d)}{new string('*', f.Mensal.GetValueOrDefault(d))}: {f.Abre} às {f.Fecha}",
+            VariacaoMensal = f.Mensal.GetValueOrDefault(d),
+        }).ToList();
+
+        /// <summary>The delivery slots of each weekday that has deliveries.</summary>
+        object GetHorariosEntregaEmpresa(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null : Enumerable.Range(0, 7)
+            .Where(d => !D.Entrega.DiasSemEntrega.Contains(d) && D.Filiais.Any(f => f.Entrega))
+            .Select(d => new { DiaSemana = Dia(d), Titulo = D.Entrega.Faixas.Select(x => $"Das {x.Inicio} às {x.Fim}").ToList() }).ToList();
+
+        /// <summary>The fee of each delivery city, one a line ("" when there is none).</summary>
+        object GetTaxaEntrega(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null : string.Join("\n", D.Cidades.Select(c =>
+            $"{c.Nome} - {c.Uf}: {(c.Taxa > 0 ? Reais(c.Taxa) : "grátis")}{(c.IsentaAcima > 0 ? $" (grátis acima de {Reais(c.IsentaAcima)})" : "")}"));
 
         #endregion
 

@@ -47,6 +47,7 @@ namespace MercadoServidor
         public int Id; public string Nome, TelFixo, TelCelular, Abre = "08:00", Fecha = "20:00";
         public bool Entrega, Retirada; public decimal TaxaRetirada, MinimoRetirada; public int PreparoMin;
         public Endereco Endereco;
+        public Dictionary<int, short> Mensal = new();
     }
     public class Entrega { public List<Faixa> Faixas = new(); public List<int> DiasSemEntrega = new(); public int AntecedenciaMin; }
     public class Faixa { public int Cod; public string Inicio, Fim; }
@@ -113,6 +114,7 @@ namespace MercadoServidor
         public readonly Dados D;
         public readonly Dictionary<int, decimal> PagamentosAprovados = new();
         public readonly Dictionary<string, int> TermosPesquisados = new();
+        public readonly List<(int Empresa, int Usuario, int Plataforma)> Acessos = new();
         static readonly CultureInfo PtBr = new("pt-BR");
 
         public Estado(string arquivo)
