@@ -197,6 +197,22 @@ namespace Mercado
             BarraTitulo_Menu_Grid.BackgroundColor = Stylesheet.DefaultBackgroundColor2;
         }
 
+        void Receitas_TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            AbreAppReceitas();
+        }
+
+        /// <summary>
+        /// Os itens de horários e taxas do menu: o ClassId do Grid é o valor de AbreHorariosTaxas.
+        /// </summary>
+        void HorariosTaxas_TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            if (sender is Grid)
+            {
+                AbreHorariosTaxas((sender as Grid).ClassId);
+            }
+        }
+
         private void Churrasqueiro_TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             AbreAppChurrasqueiro();
