@@ -68,6 +68,9 @@ namespace Churrasqueiro
                             }
                         }
                     }
+
+                    // Segue pra minha lista só com a lista pronta: o resumo a lê ao aparecer.
+                    Navigation.PushAsync(new Churrasqueiro_Resumo_Page());
                 });
 
             })
@@ -113,17 +116,13 @@ namespace Churrasqueiro
         }
 
         /// <summary>
-        /// Navigation is not awaited on the list build. The build is queued to the main thread
-        /// separately.
+        /// The summary is pushed by GetItensChurrasco once the list is built.
         /// </summary>
-        async void Proximo_Button_Clicked(System.Object sender, System.EventArgs e)
+        void Proximo_Button_Clicked(System.Object sender, System.EventArgs e)
         {
             // Processo de retrab na lista
             new System.Threading.Thread(GetItensChurrasco)
             { IsBackground = true }.Start();
-
-            // Segue pra minha lista
-            await Navigation.PushAsync(new Churrasqueiro_Resumo_Page());
         }
     }
 }
