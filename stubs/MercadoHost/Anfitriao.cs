@@ -46,6 +46,7 @@ namespace MercadoHost
             atual?.Parar();
             atual = this;
             var cultura = new CultureInfo("pt-BR");
+            cultura.NumberFormat.NumberDecimalDigits = 2;   // Android's pt-BR; this machine's ICU data gives 3 ("24,900")
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = cultura;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = cultura;
             if (dados != null)
@@ -347,6 +348,10 @@ namespace MercadoHost
                     OneSignalSDK.Xamarin.OneSignal.Default.AbrirNotificacao(dados);
                     break;
                 }
+                case "scroll":
+                    ((IScrollViewController)Alvo(p.ElementAtOrDefault(1), x => x is ScrollView))
+                        .SetScrolledPosition(0, double.Parse(p.ElementAtOrDefault(2) ?? "", CultureInfo.InvariantCulture));
+                    break;
                 case "wait":
                     laco.Esperar((long)(double.Parse(p.ElementAtOrDefault(1) ?? "", CultureInfo.InvariantCulture) * 1000), Atualizar);
                     break;
