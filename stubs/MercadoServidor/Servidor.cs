@@ -14,7 +14,7 @@ namespace MercadoServidor
 {
     public static class Servidor
     {
-        /// <summary>Starts a server with a fresh state from dados.json at enderecoBase (e.g. "http://127.0.0.1:5080/").
+        /// <summary>Starts a server with a fresh state from dados.json (or the file MERCADO_SERVIDOR_DADOS names) at enderecoBase (e.g. "http://127.0.0.1:5080/").
         /// The caller stops and disposes the returned app.</summary>
         public static WebApplication Iniciar(string enderecoBase)
         {
@@ -23,7 +23,7 @@ namespace MercadoServidor
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.TryParse(uri.Host, out var ip) ? ip : IPAddress.Loopback, uri.Port));
 
-            var estado = new Estado(Path.Combine(AppContext.BaseDirectory, "dados.json")) { Base = uri.AbsoluteUri };
+            var estado = new Estado(Environment.GetEnvironmentVariable("MERCADO_SERVIDOR_DADOS") ?? Path.Combine(AppContext.BaseDirectory, "dados.json")) { Base = uri.AbsoluteUri };
             var metodos = estado.Metodos();
 
             var app = builder.Build();
