@@ -367,8 +367,9 @@ namespace MercadoHost
             var nomes = new Tela.Nomes();
             foreach (var pg in mostradas) nomes.Ler(pg);
             var frente = Tela.Frente(app);
-            var e = Tela.Achar(frente, alvo, nomes, Tela.Barra(app).Where(t => filtro == null)
-                .Cast<Element>(), filtro);
+            // The tabs of a tabbed page in front are targets too (a finger on the tab bar).
+            var abas = (frente?.Parent as TabbedPage)?.Children.Cast<Element>() ?? Enumerable.Empty<Element>();
+            var e = Tela.Achar(frente, alvo, nomes, Tela.Barra(app).Cast<Element>().Concat(abas).Where(t => filtro == null), filtro);
             return e ?? throw new Falha("no such target: " + alvo);
         }
 
@@ -381,6 +382,7 @@ namespace MercadoHost
                 case Button b: b.SendClicked(); return;
                 case ImageButton ib: ib.SendClicked(); return;
                 case ToolbarItem t: ((IMenuItemController)t).Activate(); return;
+                case Page aba when aba.Parent is TabbedPage abas: abas.CurrentPage = aba; return;
             }
             for (var x = e; x != null; x = x.Parent)
             {

@@ -4,7 +4,7 @@
 //   show | tap <target> | type <target> [text] | enter <target> | row <list> <i> | rowtap <list> <i> <target>|cell
 //   pick <target> <i or text> | toggle <target> | slide <target> <value> | date <target> <yyyy-mm-dd>
 //   answer <button or option> | back | menu | push <key>=<value> ... | wait <seconds> | quit
-// <target> is an x:Name or field name, else the text shown (whole, any case); quotes group words.
+// <target> is an x:Name or field name, else the text shown (whole, any case; a tab by its title); quotes group words.
 // Lines the phone prints: ALERT, SHEET (while open, after the screen), TOAST, OPEN, SHARE, DIAL, EXIT (the app
 // closed itself), ERRO (an exception of the app, or a command a finger can't do).
 using System;
