@@ -184,6 +184,7 @@ namespace MercadoHost
             {
                 foreach (var d in p.Descendants()) Vigiar(d);
                 p.IsPlatformEnabled = true;
+                if (p is FlyoutPage f) f.Flyout.IsPlatformEnabled = true; // rendered with its detail, drawer open or not
                 p.SendAppearing();
             }
             return true;
