@@ -13,7 +13,7 @@ namespace Mercado.Tests
         static string Apresentacao(Aplicativo app, int filial)
         {
             foreach (var comando in new[] { "tap apresentacao1.jpg", "tap apresentacao2.jpg", "tap apresentacao3.jpg",
-                "tap apresentacao4.jpg", "row Filiais_ListView " + filial, "tap ACEITAR E COMEÇAR" })
+                "tap apresentacao4.jpg", "row Filiais_ListView " + filial, "tap ACEITAR E COMEÇAR", "back" })
                 app.Executar(comando);
             return app.Tela;
         }
@@ -41,7 +41,7 @@ namespace Mercado.Tests
             using (var app = new Aplicativo())
             {
                 app.PassarApresentacao();
-                foreach (var c in new[] { "answer Ok", "answer Aceito", "menu", "back", "tap Meus dados", "type Email_Entry ana@exemplo.com.br",
+                foreach (var c in new[] { "answer Ok", "answer Aceito", "menu", "tap Meus dados", "type Email_Entry ana@exemplo.com.br",
                     "type Senha_Entry 123456", "tap Entrar_Button", "answer Ok", "tap Trocar de loja", "row Filiais_ListView 1", "tap ACEITAR E COMEÇAR" })
                     app.Executar(c);
                 Assert.Contains("ALERT \"Deseja trocar de loja?\"", app.Tela);
@@ -57,7 +57,7 @@ namespace Mercado.Tests
             using (var app = new Aplicativo())
             {
                 app.PassarApresentacao();
-                foreach (var c in new[] { "answer Ok", "answer Aceito", "menu", "back" })
+                foreach (var c in new[] { "answer Ok", "answer Aceito", "menu" })
                     app.Executar(c);
                 Assert.StartsWith("== Info_Empresa_Page", app.Executar("tap Rua da Aurora, 1200"));
                 Assert.Contains("DIAL 8132221000", app.Executar("tap TelFixo_Grid"));
@@ -75,7 +75,7 @@ namespace Mercado.Tests
             using (var app = new Aplicativo())
             {
                 Assert.Contains("SOMENTE PARA RETIRADA EM LOJA", Apresentacao(app, 1));
-                foreach (var c in new[] { "answer Aceito", "answer Ok", "menu", "back" })
+                foreach (var c in new[] { "answer Aceito", "answer Ok", "menu" })
                     app.Executar(c);
                 Assert.Contains("\"Domingo*: 07:00 às 20:00\\n", app.Executar("tap Horários de atendimento"));
                 Assert.Contains("\\n*Aberto no primeiro domingo do mês.\"", app.Tela);
@@ -99,7 +99,7 @@ namespace Mercado.Tests
             using (var app = new Aplicativo())
             {
                 app.PassarApresentacao();
-                foreach (var c in new[] { "answer Ok", "answer Aceito", "menu", "back" })
+                foreach (var c in new[] { "answer Ok", "answer Aceito", "menu" })
                     app.Executar(c);
                 Assert.Contains("OPEN http", app.Executar("tap Quem somos"));
                 Assert.Contains("/site/Home/About", app.Tela);

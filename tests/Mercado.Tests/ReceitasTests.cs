@@ -17,7 +17,7 @@ namespace Mercado.Tests
         {
             var app = new Aplicativo();
             app.PassarApresentacao();
-            foreach (var c in new[] { "answer Ok", "answer Aceito", "menu", "back" })
+            foreach (var c in new[] { "answer Ok", "answer Aceito", "menu" })
                 app.Executar(c);
             if (comPessoa)
                 foreach (var c in new[] { "tap Meus dados", "type Email_Entry ana@exemplo.com.br", "type Senha_Entry 123456", "tap Entrar_Button", "answer Ok" })
