@@ -15,10 +15,9 @@ namespace Mercado.Tests
             var app = new Aplicativo();
             app.PassarApresentacao();
             app.Executar("menu");
-            // The first run's login sheet comes after the cities notice, or waits for "Meus dados".
-            if (!app.Executar("answer Aceito").Contains("SHEET"))
-                app.Executar("tap Meus dados");
-            foreach (var c in new[] { "answer ENTRAR", "type Email_Entry ana@exemplo.com.br", "type Senha_Entry 123456", "tap Entrar", "tap Início" })
+            // The sign-in sheet the home asked for shows once the menu is drawn; else through "Meus dados" (as CheckoutTests).
+            app.Executar(app.Executar("answer Aceito").Contains("SHEET") ? "answer ENTRAR" : "tap Meus dados");
+            foreach (var c in new[] { "type Email_Entry ana@exemplo.com.br", "type Senha_Entry 123456", "tap Entrar", "tap Início" })
                 app.Executar(c);
             foreach (var c in compras)
                 app.Executar(c);
