@@ -13,11 +13,11 @@ namespace Mercado.Tests
             return app.Tela;
         }
 
-        /// <summary>Do primeiro uso até a página de login: menu, aceite das cidades, "ENTRAR".</summary>
+        /// <summary>Do primeiro uso até a página de login: menu, aceite das cidades, "Meus dados" de um visitante.</summary>
         internal static string AbrirLogin(Aplicativo app)
         {
             app.PassarApresentacao();
-            return Executar(app, "menu", "answer Aceito", "answer ENTRAR");
+            return Executar(app, "menu", "answer Aceito", "tap Meus dados");
         }
 
         /// <summary>Entra como a pessoa dos dados do servidor e fecha as boas-vindas (o menu segue aberto).</summary>
