@@ -151,7 +151,7 @@ namespace MercadoHost
                     return "ALERT " + A(a.Title) + " " + A(a.Message) + (a.Accept == null ? "" : " [" + a.Accept + "]") + " [" + a.Cancel + "]\n";
                 case ActionSheetArguments s:
                     return "SHEET " + A(s.Title) + string.Concat(new[] { s.Destruction }.Concat(s.Buttons ?? new string[0]).Concat(new[] { s.Cancel })
-                        .Where(b => b != null).Select(b => " [" + b + "]")) + "\n";
+                        .Where(b => b != null).Select(b => " [" + b.Replace("\n", "\\n") + "]")) + "\n";   // an option of several lines: its \n shown as in ALERT
                 default: return "";
             }
         }
@@ -260,7 +260,7 @@ namespace MercadoHost
             // two buttons or an action sheet take `answer` (or back) first.
             if (dialogos.Count > 0 && verbo != "answer" && verbo != "show" && verbo != "back" && verbo != "quit")
             {
-                if (dialogos[0] is AlertArguments a && a.Accept == null) { Responder(a.Cancel); laco.AteOcioso(Atualizar); }
+                if (dialogos[0] is AlertArguments a && a.Accept == null) { Responder(a.Cancel); laco.AteOcioso(Atualizar); laco.Postar(() => { }); }   // the command's own quiet time starts now
                 else throw new Falha("a dialog is open: answer it first");
             }
 
@@ -368,8 +368,9 @@ namespace MercadoHost
             var nomes = new Tela.Nomes();
             foreach (var pg in mostradas) nomes.Ler(pg);
             var frente = Tela.Frente(app);
-            var e = Tela.Achar(frente, alvo, nomes, Tela.Barra(app).Where(t => filtro == null)
-                .Cast<Element>(), filtro);
+            // The tabs of a tabbed page in front are targets too (a finger on the tab bar).
+            var abas = (frente?.Parent as TabbedPage)?.Children.Cast<Element>() ?? Enumerable.Empty<Element>();
+            var e = Tela.Achar(frente, alvo, nomes, Tela.Barra(app).Cast<Element>().Concat(abas).Where(t => filtro == null), filtro);
             return e ?? throw new Falha("no such target: " + alvo);
         }
 
@@ -382,6 +383,7 @@ namespace MercadoHost
                 case Button b: b.SendClicked(); return;
                 case ImageButton ib: ib.SendClicked(); return;
                 case ToolbarItem t: ((IMenuItemController)t).Activate(); return;
+                case Page aba when aba.Parent is TabbedPage abas: abas.CurrentPage = aba; return;
             }
             for (var x = e; x != null; x = x.Parent)
             {
@@ -413,7 +415,7 @@ namespace MercadoHost
             {
                 var s = (ActionSheetArguments)d;
                 var opcao = texto == null ? s.Cancel
-                    : new[] { s.Cancel, s.Destruction }.Concat(s.Buttons ?? new string[0]).FirstOrDefault(b => Tela.Igual(b, texto))
+                    : new[] { s.Cancel, s.Destruction }.Concat(s.Buttons ?? new string[0]).FirstOrDefault(b => Tela.Igual(b, texto) || Tela.Igual(b?.Replace("\n", "\\n"), texto))
                       ?? throw new Falha("the sheet has no option " + texto);
                 s.SetResult(opcao);
             }
