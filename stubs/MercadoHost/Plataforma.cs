@@ -60,6 +60,14 @@ namespace MercadoHost
             medidor.Start();
         }
 
+        // WebClient's *Async calls are AsyncOperations of the context they start on, from the call to the posted
+        // completion (before the HTTP request itself is on the wire, and after it is off); async void methods,
+        // which may wait for an alert, are operations too and are not counted.
+        int operacoes;
+        public override void OperationStarted() { if (DeAsyncOperation()) Interlocked.Increment(ref operacoes); }
+        public override void OperationCompleted() { if (DeAsyncOperation()) Interlocked.Decrement(ref operacoes); }
+        static bool DeAsyncOperation() => new StackTrace().GetFrames().Any(f => f.GetMethod()?.DeclaringType == typeof(System.ComponentModel.AsyncOperation));
+
         public void Postar(Action a)
         {
             lock (trava)
@@ -118,6 +126,8 @@ namespace MercadoHost
         {
             try { a(); }
             catch (Exception e) { Erro(e); }
+            // The quiet interval counts from the end of the work too: threads it started may not have posted yet.
+            lock (trava) ultimaAtividade = relogio.ElapsedMilliseconds;
         }
 
         void Principal()
@@ -161,10 +171,10 @@ namespace MercadoHost
                 if (a != null) { Rodar(a); continue; }
                 if (DispararTimer()) continue;
                 if (Ticker.Ativo) { Rodar(Ticker.Passo); continue; }
-                if (mudou()) continue;
+                if (mudou()) { lock (trava) ultimaAtividade = relogio.ElapsedMilliseconds; continue; }
                 long quieto;
                 lock (trava) quieto = relogio.ElapsedMilliseconds - ultimaAtividade;
-                if (Volatile.Read(ref httpAtivos) > 0 || quieto < Quieto)
+                if (Volatile.Read(ref httpAtivos) > 0 || Volatile.Read(ref operacoes) > 0 || quieto < Quieto)
                 {
                     a = Tirar(20);
                     if (a != null) Rodar(a);
