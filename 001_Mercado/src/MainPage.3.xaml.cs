@@ -353,6 +353,9 @@ namespace Mercado
                 produto.IsClube = item.IsClube;
                 produto.IsAtacado = item.IsAtacado;
                 produto.IsFavorito = true;
+                // A card tap finds the product by id, so one already listed elsewhere is marked too.
+                var listado = produtoViewModel.GetProduto(produto.Id);
+                if (listado != null) listado.IsFavorito = true;
 
                 lista.Add(produto);
 
