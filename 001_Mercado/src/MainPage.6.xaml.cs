@@ -687,10 +687,10 @@ namespace Mercado
                         produto = null;
                         produto = produtoViewModel.GetProduto(p.IdProdutoGenerico);
 
-                        // The dialog works on this product's own card, or on one built for it alone
-                        // when no card of it is on screen, never on the last card built.
+                        // The dialog works on this product's latest card, or on one built for it
+                        // alone when it has none, never on the last card built for another product.
                         if (produto != null)
-                            ItemContainer = ManagerControlsCarrinho.ItemGridContainers.Find(c => c.id == produto.Id) ?? new ItemGridContainer(ItemGrid(), CreateAndSetProdutoInControl(produto));
+                            ItemContainer = ManagerControlsCarrinho.ItemGridContainers.FindLast(c => c.id == produto.Id) ?? new ItemGridContainer(ItemGrid(), CreateAndSetProdutoInControl(produto));
 
                         GetProduto();
 
