@@ -57,7 +57,10 @@ namespace MercadoHost
             if (servidorUrl == "livre") servidorUrl = "http://127.0.0.1:" + PortaLivre() + "/";
             servidorUrl = servidorUrl ?? Environment.GetEnvironmentVariable("MERCADO_SERVIDOR") ?? "http://127.0.0.1:5080/";
             Environment.SetEnvironmentVariable("MERCADO_SERVIDOR", servidorUrl);
-            servidor = MercadoServidor.Servidor.Iniciar(servidorUrl);
+            // A server stand-in started on its own (dotnet run --project stubs/MercadoServidor) keeps its state
+            // across restarts of the app: when it holds the address, the app uses it.
+            try { servidor = MercadoServidor.Servidor.Iniciar(servidorUrl); }
+            catch (IOException) { servidor = null; }
 
             laco = new Laco { Erro = e => Escrever("ERRO " + Descrever(e)) };
             Device.PlatformServices = new Servicos(laco, Escrever);
