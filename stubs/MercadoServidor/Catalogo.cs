@@ -19,6 +19,10 @@ namespace MercadoServidor
             ["Empresa.svc/getTermoDeUsoClubeDesconto"] = GetClubeDesconto,
             ["Empresa.svc/getValorMinimoEntregaRetiradaCidadesAsync"] = GetValorMinimoEntregaRetiradaCidades,
             ["Empresa.svc/getStatusModuloVoucher"] = r => Empresa(r.QInt("idEmpresa")) && D.Empresa.ModuloVoucher,
+            ["Empresa.svc/getHorariosAtendimento"] = GetHorariosAtendimento,
+            ["Empresa.svc/getHorariosEntrega"] = GetHorariosEntregaEmpresa,
+            ["Empresa.svc/getTaxaEntrega"] = GetTaxaEntrega,
+            ["Empresa.svc/setAcessoPlataforma"] = r => { Acessos.Add((r.Int("id_empresa"), r.Int("id_usuario"), r.Int("id_plataforma"))); return Empresa(r.Int("id_empresa")); },
 
             ["Produtos.svc/getHome"] = GetHome,
             ["Produtos.svc/getDepartamentos"] = r => Empresa(r.QInt("codEmpresa")) ? D.Departamentos.Select(d => new { CodDepartamento = d.Id, NomeDepartamento = d.Nome }).ToList() : null,
@@ -112,7 +116,7 @@ namespace MercadoServidor
         object GetTelefonesFilial(Requisicao r) => Filial(r.QInt("codFilial")) is { } f ? new { FixoTelefone = f.TelFixo ?? "", CelularTelefone = f.TelCelular ?? "" } : null;
 
         object GetCidadesEstadoEntrega(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null
-            : D.Cidades.Select(c => new { c.Cep, Cidade = c.Nome, Estado = c.Uf }).ToList();
+            : D.Cidades.Select(c => new { Cep = c.Cep == null ? null : CepFormatado(c.Cep), Cidade = c.Nome, Estado = c.Uf }).ToList();
 
         object GetBanners(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null : D.Banners.Select(b => new
         {
@@ -141,12 +145,31 @@ namespace MercadoServidor
             };
         }
 
+        static string Dia(int d) => char.ToUpper(PtBr.DateTimeFormat.DayNames[d][0]) + PtBr.DateTimeFormat.DayNames[d][1..];
+
+        /// <summary>The branch's hours, one title a weekday from Sunday (the app takes the day from the position).
+        /// A day open only in one week of the month (Mensal: weekday -> 1..5) gets that many "*" and VariacaoMensal.</summary>
+        object GetHorariosAtendimento(Requisicao r) => Filial(r.QInt("codFilial")) is not { } f ? null : Enumerable.Range(0, 7).Select(d => new
+        {
+            Titulo = $"{Dia(d)}{new string('*', f.Mensal.GetValueOrDefault(d))}: {f.Abre} às {f.Fecha}",
+            VariacaoMensal = f.Mensal.GetValueOrDefault(d),
+        }).ToList();
+
+        /// <summary>The delivery slots of each weekday that has deliveries.</summary>
+        object GetHorariosEntregaEmpresa(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null : Enumerable.Range(0, 7)
+            .Where(d => !D.Entrega.DiasSemEntrega.Contains(d) && D.Filiais.Any(f => f.Entrega))
+            .Select(d => new { DiaSemana = Dia(d), Titulo = D.Entrega.Faixas.Select(x => $"Das {x.Inicio} às {x.Fim}").ToList() }).ToList();
+
+        /// <summary>The fee of each delivery city, one a line ("" when there is none).</summary>
+        object GetTaxaEntrega(Requisicao r) => !Empresa(r.QInt("codEmpresa")) ? null : string.Join("\n", D.Cidades.Select(c =>
+            $"{c.Nome} - {c.Uf}: {(c.Taxa > 0 ? Reais(c.Taxa) : "grátis")}{(c.IsentaAcima > 0 ? $" (grátis acima de {Reais(c.IsentaAcima)})" : "")}"));
+
         #endregion
 
         #region Produtos.svc
 
         /// <summary>The offer sections first (the app stops reading offers at the first other section), then the
-        /// departments of the home list, each with its first products.</summary>
+        /// departments of the home list, each with its first products and its first group with products ("VEJA MAIS").</summary>
         object GetHome(Requisicao r)
         {
             if (!Empresa(r.QInt("codEmpresa"))) return null;
@@ -154,7 +177,7 @@ namespace MercadoServidor
             var secoes = D.SecoesOferta.Select(s => SecaoOferta(s.Cod, 0, n)).ToList();
             foreach (var id in D.Home)
                 if (Departamento(id) is { } d)
-                    secoes.Add(Secao(d.Id, d.Nome, 0, 0, d.Nome, d.Cor, ProdutosDoDepartamento(d.Id).Take(n)));
+                    secoes.Add(Secao(d.Id, d.Nome, D.Grupos.Find(g => g.Dep == d.Id && D.Produtos.Any(p => p.Grupo == g.Id))?.Id ?? 0, 0, d.Nome, d.Cor, ProdutosDoDepartamento(d.Id).Take(n)));
             return secoes;
         }
 
@@ -177,20 +200,15 @@ namespace MercadoServidor
             return secoes;
         }
 
-        /// <summary>The department's offer pseudo-groups (only kinds it has), then its groups that have products.</summary>
+        /// <summary>The department's groups that have products (the app puts its offer pseudo-groups above them itself).</summary>
         object GetGruposComProdutos(Requisicao r)
         {
             var dep = r.QInt("codDepartamento");
             if (!Empresa(r.QInt("codEmpresa"))) return null;
-            var grupos = D.SecoesOferta.Where(s => ProdutosDoDepartamento(dep).Any(p => DoTipo(p, s.Cod))).Select(s => (object)new
-            {
-                CodGrupo = s.Cod, NomeGrupo = s.Nome, IsOferta = s.Cod == 0, IsOfertaExclusica = s.Cod == -1, IsOfertaClube = s.Cod == -2, IsOfertaAtacado = s.Cod == -3,
-            }).ToList();
-            grupos.AddRange(D.Grupos.Where(g => g.Dep == dep && D.Produtos.Any(p => p.Grupo == g.Id)).Select(g => (object)new
+            return D.Grupos.Where(g => g.Dep == dep && D.Produtos.Any(p => p.Grupo == g.Id)).Select(g => new
             {
                 CodGrupo = g.Id, NomeGrupo = g.Nome, IsOferta = false, IsOfertaExclusica = false, IsOfertaClube = false, IsOfertaAtacado = false,
-            }));
-            return grupos;
+            }).ToList();
         }
 
         /// <summary>One page (0-based) of a group; ordenacao 0 by name, 1 cheapest first, 2 dearest first.</summary>
