@@ -13,8 +13,10 @@ namespace Mercado.Tests
         {
             var app = new Aplicativo();
             app.PassarApresentacao();
-            foreach (var c in new[] { "menu", "answer Aceito", "answer ENTRAR", "type Email_Entry ana@exemplo.com.br",
-                "type Senha_Entry 123456", "tap Entrar", "tap Meus pedidos" })
+            app.Executar("menu");
+            // The home's sign-in sheet, if still open, leads to the login page; else "Meus pedidos" does, for a guest.
+            app.Executar(app.Executar("answer Aceito").Contains("SHEET") ? "answer ENTRAR" : "tap Meus pedidos");
+            foreach (var c in new[] { "type Email_Entry ana@exemplo.com.br", "type Senha_Entry 123456", "tap Entrar", "tap Meus pedidos" })
                 app.Executar(c);
             return app;
         }
