@@ -30,7 +30,7 @@ namespace Mercado.Tests
                 Assert.Contains("== MainPage \"Produtos\" ==", app.Tela);
                 Assert.Contains("Label - \"Ofertas da semana\"", app.Tela);
                 Assert.Contains("Label - \"Doces e Sobremesas\"", app.Tela);
-                Assert.Contains("Label Nome_FilialSelecionada_Label \"Mercado Calvazo Boa Vista\"", app.Tela);
+                Assert.Contains("Label Nome_FilialSelecionada_Label \"Mercado Modelo Boa Vista\"", app.Tela);
                 Assert.Contains("banners/1.png", app.Tela);
                 // The first run loads the home twice (the branch chosen): still one step per tap, one timer.
                 Assert.Contains("banners/2.png", app.Executar("tap Next_Caroussel_ButtonGrid"));

@@ -93,7 +93,7 @@ namespace Mercado.Tests
             app.Executar("answer Substituir por um produto parecido");
             Assert.Contains("\"Substituir por um produto parecido  Da mesma marca\"", app.Executar("answer Da mesma marca"));
             app.Executar("tap CONCLUIR PEDIDO");
-            Assert.Contains("\"O Mercado Calvazo Boa Vista agradece a sua preferência!\"", app.Executar("answer CONFIRMAR PEDIDO"));
+            Assert.Contains("\"O Mercado Modelo Boa Vista agradece a sua preferência!\"", app.Executar("answer CONFIRMAR PEDIDO"));
             app.Executar("type ComentarioPedidoRealizado_Entry Tudo certo");
             Assert.Contains("\"Obrigado pelo seu comentário!\"", app.Executar("tap ENVIAR COMENTÁRIO"));
             app.Executar("menu");

@@ -104,7 +104,7 @@ namespace Mercado.Tests
         {
             using var app = MeusPedidos();
             app.Executar("back");
-            Assert.Contains("[2] \"Bem-vindo ao Mercado Calvazo\"", app.Executar("tap Notificações"));
+            Assert.Contains("[2] \"Bem-vindo ao Mercado Modelo\"", app.Executar("tap Notificações"));
             var tela = app.Executar("row Notificacoes_ListView 0");
             Assert.Contains("ALERT \"Ofertas da semana\" \"Confira as ofertas de hortifruti e açougue.\"", tela);
             Assert.Contains("\"Criada 01/03/2025\" \"Lida ", tela);
@@ -130,7 +130,7 @@ namespace Mercado.Tests
             Assert.Contains("\"Arroz Integral 1 kg\"", app.Executar("push Produto=Grupo;60"));
             tela = app.Executar("push Produto=Pesquisa;arroz Mensagem=Oferta");
             Assert.StartsWith("== MainPage \"Resultado\"", tela);
-            Assert.Contains("ALERT \"Mercado Calvazo Boa Vista\" \"Oferta\"", tela);
+            Assert.Contains("ALERT \"Mercado Modelo Boa Vista\" \"Oferta\"", tela);
             Assert.Empty(app.Erros);
         }
     }

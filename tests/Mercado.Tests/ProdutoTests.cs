@@ -43,7 +43,7 @@ namespace Mercado.Tests
             using (var app = CatalogoTests.Home())
             {
                 Tem(app.Executar(Cafe), "Descricao_Dialog_Label \"Café torrado e moído, embalagem a vácuo\"", "preco_Dialog_Label \"R$ 17,90\"",
-                    "clienteClube_Dialog_Label \"CLIENTE CLUBE CALVAZO paga\"", "precoClube_Dialog_Label \"R$ 15,90\"");
+                    "clienteClube_Dialog_Label \"CLIENTE CLUBE MODELO paga\"", "precoClube_Dialog_Label \"R$ 15,90\"");
                 Tem(Rodar(app, "answer Aceito", Fechar, "tap Cebola"), "Estoque_Label \"Temos apenas 400g no estoque.\"");
                 var t = Rodar(app, Fechar, "tap Álcool 70% 1 L");
                 Tem(t, "preco_Dialog_Label \"SEM ESTOQUE\"");
@@ -135,8 +135,8 @@ namespace Mercado.Tests
         {
             using (var app = Ana())
             {
-                Tem(Rodar(app, Cafe, "answer Aceito"), "ALERT \"Clube Calvazo\" \"Sócio do clube paga menos em centenas de produtos!");
-                Tem(app.Executar("answer Quero participar"), "\"Ao participar do Clube Calvazo você aceita");
+                Tem(Rodar(app, Cafe, "answer Aceito"), "ALERT \"Clube Modelo\" \"Sócio do clube paga menos em centenas de produtos!");
+                Tem(app.Executar("answer Quero participar"), "\"Ao participar do Clube Modelo você aceita");
                 Tem(app.Executar("answer Li e aceito os termos"), "\"Ativação concluida.\"");
                 Tem(app.Executar(Cafe), "PrecoTotal_Dialog_Label \"R$ 15,90\"");
                 Assert.Empty(app.Erros);

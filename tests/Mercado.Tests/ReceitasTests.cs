@@ -51,7 +51,7 @@ namespace Mercado.Tests
                 Assert.DoesNotContain("\"Cuca de Uva\"", primeira);
                 Assert.Contains("\"Cuca de Uva\"", app.Executar("scroll paginacao_ScrollView 5000"));
                 app.Executar("back");
-                Assert.Contains("ALERT \"Mercado Calvazo Boa Vista\" \"Este grupo ainda está sem receitas\"", app.Executar("row Categorias_ListView 3"));
+                Assert.Contains("ALERT \"Mercado Modelo Boa Vista\" \"Este grupo ainda está sem receitas\"", app.Executar("row Categorias_ListView 3"));
             }
         }
 
