@@ -288,7 +288,7 @@ namespace Mercado
 
         /// <summary>
         /// The first change, from the picker being filled, is skipped. Each later pick of a city
-        /// whose entry has an 8-character Cep saves that code and closes the page without a street
+        /// whose entry has a Cep of 8 digits (hyphen or not) saves that code and closes the page without a street
         /// search.
         /// </summary>
         private void Cidade_Picker_SelectedIndexChanged(object sender, EventArgs e)

@@ -1065,6 +1065,22 @@ namespace Mercado
                 await DisplayAlert("Sem conexão com a internet", "Ative o Wi-Fi ou os dados da rede celular e tententes novamente.", "Ok");
             }
         }
+
+        // As máscaras do cadastro, enquanto a pessoa digita
+        private void Cpf_Entry_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            Cpf_Entry = Cliente.MaskCPF(Cpf_Entry, e);
+        }
+
+        private void TelCelular_Entry_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            TelCelular_Entry = Cliente.Mask_TelefoneCelular(TelCelular_Entry, e);
+        }
+
+        private void TelFixo_Entry_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            TelFixo_Entry = Cliente.Mask_TelefoneFixo(TelFixo_Entry, e);
+        }
         #endregion
         #region Mensagens Usuario
         private string GetMensagemValorPedidoNaoAtingido_Entrega()

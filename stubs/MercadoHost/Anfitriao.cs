@@ -356,6 +356,14 @@ namespace MercadoHost
                     ((IScrollViewController)Alvo(p.ElementAtOrDefault(1), x => x is ScrollView))
                         .SetScrolledPosition(0, double.Parse(p.ElementAtOrDefault(2) ?? "", CultureInfo.InvariantCulture));
                     break;
+                case "refresh":
+                {
+                    // A finger pulling the list down: only where the list allows it.
+                    var lista = (ListView)Alvo(Resto(linha, 1), x => x is ListView);
+                    if (!lista.IsPullToRefreshEnabled) throw new Falha("this list has no pull to refresh");
+                    ((IListViewController)lista).SendRefreshing();
+                    break;
+                }
                 case "wait":
                     laco.Esperar((long)(double.Parse(p.ElementAtOrDefault(1) ?? "", CultureInfo.InvariantCulture) * 1000), Atualizar);
                     break;

@@ -169,7 +169,8 @@ namespace MercadoServidor
         #region Produtos.svc
 
         /// <summary>The offer sections first (the app stops reading offers at the first other section), then the
-        /// departments of the home list, each with its first products and its first group with products ("VEJA MAIS").</summary>
+        /// departments of the home list, each with the first products of its first group with products, the group
+        /// its "VEJA MAIS" lists.</summary>
         object GetHome(Requisicao r)
         {
             if (!Empresa(r.QInt("codEmpresa"))) return null;
@@ -177,7 +178,10 @@ namespace MercadoServidor
             var secoes = D.SecoesOferta.Select(s => SecaoOferta(s.Cod, 0, n)).ToList();
             foreach (var id in D.Home)
                 if (Departamento(id) is { } d)
-                    secoes.Add(Secao(d.Id, d.Nome, D.Grupos.Find(g => g.Dep == d.Id && D.Produtos.Any(p => p.Grupo == g.Id))?.Id ?? 0, 0, d.Nome, d.Cor, ProdutosDoDepartamento(d.Id).Take(n)));
+                {
+                    var g = D.Grupos.Find(g => g.Dep == d.Id && D.Produtos.Any(p => p.Grupo == g.Id))?.Id ?? 0;
+                    secoes.Add(Secao(d.Id, d.Nome, g, 0, d.Nome, d.Cor, D.Produtos.Where(p => p.Grupo == g).Take(n)));
+                }
             return secoes;
         }
 

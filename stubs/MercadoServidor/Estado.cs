@@ -192,8 +192,8 @@ namespace MercadoServidor
             QuantPorCliente = p.Limite,
         };
 
-        /// <summary>A cart or order line. Open carts show the catalogue prices (the app applies club and wholesale
-        /// prices itself); finalised orders show the unit price that was charged.</summary>
+        /// <summary>A cart or order line with the product's current club and wholesale fields (the app applies those
+        /// prices itself). Open carts show the catalogue price; finalised orders show the unit price that was charged.</summary>
         public object ItemJson(Pedido pedido, Item i, int n)
         {
             var p = Produto(i.Produto);
@@ -201,10 +201,10 @@ namespace MercadoServidor
             return new
             {
                 IdProdPed = n, IdProdutoEmpresa = p.IdEmpresa, IdProdutoGenerico = p.Id, NomeProduto = p.Nome, DescricaoProduto = p.Descricao ?? p.Nome,
-                PrecoProduto = preco, PrecoExibido = Reais(preco), IsClube = pedido.Aberto && p.Clube > 0, IsExclusivo = p.Exclusivo,
-                PrecoClube = pedido.Aberto ? p.Clube : 0, PrecoAtacado = pedido.Aberto ? p.Atacado : 0, PrecoRiscado = p.Oferta ? Reais(p.De) : null,
+                PrecoProduto = preco, PrecoExibido = Reais(preco), IsClube = p.Clube > 0, IsExclusivo = p.Exclusivo,
+                PrecoClube = p.Clube, PrecoAtacado = p.Atacado, PrecoRiscado = p.Oferta ? Reais(p.De) : null,
                 Quantidade = i.Qtd, QuantidadeAtacado = p.QtdAtacado, GramagemPadrao = p.Gramagem > 0 ? p.Gramagem : p.Kg ? 0.5m : 1m,
-                QuantPorCliente = p.Limite, Estoque = p.Estoque, IsOferta = p.Oferta, IsAtacado = pedido.Aberto && p.Atacado > 0,
+                QuantPorCliente = p.Limite, Estoque = p.Estoque, IsOferta = p.Oferta, IsAtacado = p.Atacado > 0,
                 UrlImagem = Imagem("app/produtos", p.Id), TipoUnidade = p.Kg ? 2 : 1, Observacao = i.Obs,
             };
         }
@@ -234,7 +234,8 @@ namespace MercadoServidor
             return p.Preco;
         }
 
-        public decimal Subtotal(Pedido pedido) => Math.Round(pedido.Itens.Sum(i => i.Qtd * (pedido.Aberto ? PrecoCobrado(pedido, Produto(i.Produto), i.Qtd) : i.Preco)), 2);
+        /// <summary>The lines' sum, each line rounded to cents half away from zero as the app shows it.</summary>
+        public decimal Subtotal(Pedido pedido) => pedido.Itens.Sum(i => Math.Round(i.Qtd * (pedido.Aberto ? PrecoCobrado(pedido, Produto(i.Produto), i.Qtd) : i.Preco), 2, MidpointRounding.AwayFromZero));
 
         #endregion
 

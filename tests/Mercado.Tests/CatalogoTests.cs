@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -70,6 +68,10 @@ namespace Mercado.Tests
                 Assert.StartsWith("== MainPage \"Exclusivas do aplicativo\" ==", app.Executar("tap Exclusivas do aplicativo"));
                 Assert.DoesNotContain("Arroz Branco Tipo 1 5 kg", app.Tela);
                 app.Executar("back");
+                // A department's section shows the first products of the group that its VEJA MAIS lists.
+                int naHome = Produtos(Regex.Match(app.Tela, "\"Hortifruti\"[\\s\\S]*?\"Açougue\"").Value);
+                Assert.Equal(naHome, Produtos(app.Executar("tap Hortifruti")));
+                app.Executar("back");
                 Assert.StartsWith("== MainPage \"Doces e Sobremesas\" ==", app.Executar("tap Doces e Sobremesas"));
                 Assert.Contains("Bala de Coco 150 g", app.Tela);
                 Assert.Equal(24, Produtos(app.Tela));
@@ -107,28 +109,6 @@ namespace Mercado.Tests
                 app.Executar("tap Doces e Sobremesas");
                 Assert.StartsWith("== MainPage \"Produtos\" ==", app.Executar("back"));
                 Assert.StartsWith("TOAST Pressione novamente para SAIR", app.Executar("back"));
-            }
-        }
-
-        [Fact]
-        public void LojaFechada_AbreAMensagemComTituloETexto()
-        {
-            string dados = Path.Combine(Path.GetTempPath(), "mercado-fechada-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(dados, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "dados.json")).Replace("\"aberta\": true", "\"aberta\": false"));
-            Environment.SetEnvironmentVariable("MERCADO_SERVIDOR_DADOS", dados);
-            try
-            {
-                using (var app = Home())
-                {
-                    Assert.StartsWith("== Mensagens_Page", app.Tela);
-                    Assert.Contains("Titulo_Label \"Loja fechada\"", app.Tela);
-                    Assert.Contains("Mensagem_Label \"Estamos em manutenção. Voltamos em breve.\"", app.Tela);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MERCADO_SERVIDOR_DADOS", null);
-                File.Delete(dados);
             }
         }
     }

@@ -36,6 +36,7 @@ namespace Mercado.Tests
             using var app = Checkout("Entrega_Button");
             Assert.Contains("Entry Cpf_Entry \"529.982.247-25\"", app.Tela);
             Assert.Contains("Entry TelCelular_Entry \"(81) 98888-7777\"", app.Tela);
+            Assert.Contains("Entry TelCelular_Entry \"(81) 99999-0000\"", app.Executar("type TelCelular_Entry 81999990000"));
             app.Executar("type NomeCompleto_Entry");
             Assert.Contains("ALERT \"Atenção\" \"Campo NOME COMPLETO em branco.\"", app.Executar("tap AVANÇAR"));
             app.Executar("type NomeCompleto_Entry Ana Souza");

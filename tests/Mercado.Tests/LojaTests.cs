@@ -121,6 +121,7 @@ namespace Mercado.Tests
                 {
                     var tela = app.PassarApresentacao();
                     Assert.StartsWith("== Mensagens_Page", tela);
+                    Assert.Contains("Titulo_Label \"Loja fechada\"", tela);
                     Assert.Contains("Mensagem_Label \"Estamos em manutenção. Voltamos em breve.\"", tela);
                     Assert.StartsWith("== Info_Empresa_Page", app.Executar("tap Mais informações"));
                 }

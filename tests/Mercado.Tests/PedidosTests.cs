@@ -27,7 +27,7 @@ namespace Mercado.Tests
             using (var app = MeusPedidos())
             {
                 Assert.Contains("[0] \"1002\" \"02/03/2025 16:05\" \"R$ 54,27\" \"Cancelado\"", app.Tela);
-                Assert.Contains("[1] \"1001\" \"10/02/2025 10:30\" \"R$ 73,52\" \"Entregue\"", app.Tela);
+                Assert.Contains("[1] \"1001\" \"10/02/2025 10:30\" \"R$ 73,53\" \"Entregue\"", app.Executar("refresh Pedidos_ListView"));
             }
             using (var app = new Aplicativo())
             {
@@ -43,7 +43,7 @@ namespace Mercado.Tests
             var tela = app.Executar("row Pedidos_ListView 1");
             Assert.Contains("Situacao_label \"Entregue\"", tela);
             Assert.Contains("TaxaEntrega_label \"R$ 7,90\"", tela);
-            Assert.Contains("ValorTotalGeral_label \"R$ 73,52\"", tela);
+            Assert.Contains("ValorTotalGeral_label \"R$ 73,53\"", tela);
             Assert.Contains("IsRetirarLoja_label \"Entrega em domicílio\"", tela);
             Assert.Contains("[1] \"1500g\" \"Banana Prata\"", tela);
             Assert.Contains("\"REFAZER PEDIDO\"", tela);
@@ -94,9 +94,12 @@ namespace Mercado.Tests
             Assert.Contains("SHARE ", app.Executar("tap Compartilhar"));
             Assert.Contains("/Produto?codProduto=101&codProdutoEmpresa=94000101", app.Tela);
             app.Executar("tap +");
+            app.Executar("tap +");
             Assert.Contains("TOAST ITEM ADICIONADO AO CARRINHO", app.Executar("tap Adicionar"));
             foreach (var c in new[] { "back", "back", "back" }) app.Executar(c);
-            Assert.Contains("[0] \"2Un\" \"Arroz Branco Tipo 1 5 kg\"", app.Executar("tap Carrinho"));
+            // 3 units reach the wholesale price (R$ 22,90) that the order's line carries.
+            Assert.Contains("[0] \"3Un\" \"Arroz Branco Tipo 1 5 kg\"", app.Executar("tap Carrinho"));
+            Assert.Contains("\"R$ 68,70\"", app.Tela);
         }
 
         [Fact]
