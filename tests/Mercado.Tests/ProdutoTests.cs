@@ -45,7 +45,7 @@ namespace Mercado.Tests
                 Tem(app.Executar(Cafe), "Descricao_Dialog_Label \"Café torrado e moído, embalagem a vácuo\"", "preco_Dialog_Label \"R$ 17,90\"",
                     "clienteClube_Dialog_Label \"CLIENTE CLUBE MODELO paga\"", "precoClube_Dialog_Label \"R$ 15,90\"");
                 Tem(Rodar(app, "answer Aceito", Fechar, "tap Cebola"), "Estoque_Label \"Temos apenas 400g no estoque.\"");
-                var t = Rodar(app, Fechar, "tap Álcool 70% 1 L");
+                var t = Rodar(app, Fechar, "push Produto=UmProdutoEspecifico;94000505");   // Álcool 70% 1 L, not on the home
                 Tem(t, "preco_Dialog_Label \"SEM ESTOQUE\"");
                 Assert.DoesNotContain("Botoes_Add_Grid", t);
                 Assert.Empty(app.Erros);
