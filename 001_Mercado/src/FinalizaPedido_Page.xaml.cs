@@ -146,15 +146,15 @@ namespace Mercado
         }
 
         /// <summary>
-        /// Fills the personal-data tab from storage, with the same masks the sign-up page types.
+        /// Fills the personal-data tab from storage; the fields' TextChanged handlers apply the sign-up masks.
         /// </summary>
         private void SetValuesUsuario()
         {
             Email_Entry.Text = StorageUsuario.Login ?? string.Empty;
-            Cliente.MaskCPF(Cpf_Entry, new TextChangedEventArgs(null, StorageUsuario.Cpf ?? string.Empty));
+            Cpf_Entry.Text = StorageUsuario.Cpf ?? string.Empty;
             NomeCompleto_Entry.Text = StorageUsuario.NomeCompleto ?? string.Empty;
-            Cliente.Mask_TelefoneCelular(TelCelular_Entry, new TextChangedEventArgs(null, StorageUsuario.TelefoneCelular ?? string.Empty));
-            Cliente.Mask_TelefoneFixo(TelFixo_Entry, new TextChangedEventArgs(null, StorageUsuario.TelefoneFixo ?? string.Empty));
+            TelCelular_Entry.Text = StorageUsuario.TelefoneCelular ?? string.Empty;
+            TelFixo_Entry.Text = StorageUsuario.TelefoneFixo ?? string.Empty;
         }
 
         private void RecuperarUsuario_Web()
