@@ -383,7 +383,9 @@ namespace Mercado
         /// </summary>
         private async void NextPage_TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            await carouselPage.ScrollToAsync(this.CurrentPage, ScrollToPosition.End, true);
+            var indice = Children.IndexOf(this.CurrentPage);
+            if (indice >= 0 && indice + 1 < Children.Count)
+                await carouselPage.ScrollToAsync(Children[indice + 1], ScrollToPosition.End, true);
         }
 
         private async void Button_Clicked(object sender, EventArgs e)
@@ -426,13 +428,15 @@ namespace Mercado
                 ValorMinimoRetirada_Label.Text = "Pedido Mínimo R$ " + auxiliarProd.ToString() + ",00";
 
 
-                if (filialEscolhida.Msg == null)
-                    Msg_InfoDisponibilidade_Grid.IsVisible = false;
+                Msg_InfoDisponibilidade_Grid.IsVisible = filialEscolhida.Msg != null;
 
 
             }
             else
+            {
+                Filiais_Grid.IsVisible = true;
                 await carouselPage.ScrollToAsync(this.CurrentPage, ScrollToPosition.Start, true);
+            }
 
         }
 
