@@ -271,12 +271,13 @@ namespace Mercado
 
                         if (valoresMinimo.PermiteEntrega)
                         {
-                            // The pickup fee is stored only in this branch, when delivery is
-                            // allowed.
+                            // The pickup fee is stored in both branches, whether or not delivery
+                            // is allowed.
                             CarrinhoCompras_Page.TaxaConvenienciaRetirada = valoresMinimo.TaxaConvenienciaRetirada;
                         }
                         else
                         {
+                            CarrinhoCompras_Page.TaxaConvenienciaRetirada = valoresMinimo.TaxaConvenienciaRetirada;
                             ValorMinimoEntrega_Label.Text = "NÃO DISPONÍVEL";
                             ValorMinimoEntrega_Label.IsVisible = true;
                             Entrega_Button.BackgroundColor = Color.Gray;
