@@ -300,6 +300,7 @@ namespace Mercado
                     }
                     catch (Exception ex)
                     {
+                        DisplayAlert("Atenção", "Não foi possível recuperar os produtos do carrinho de compras.", "Ok");
 
                     }
 
