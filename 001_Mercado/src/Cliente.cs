@@ -35,7 +35,7 @@ namespace Mercado
         public string NomeCompleto { get; set; }
         [DataMember(Name = "data_nascimento")]
         public string data { get; set; }
-        [DataMember(Name = "data_nascimento")]
+        [JsonIgnore]
         public DateTime dataNascimento { get; set; }
         [DataMember(Name = "tel_celular")]
         public string TelefoneCelular { get; set; }
@@ -424,7 +424,7 @@ namespace Mercado
             try
             {
                 String expressao;
-                expressao = @"\w+@[a-zA-Z_]+?\.[a-zA-Z]{2,3}";
+                expressao = @"^[^@\s]+@[a-zA-Z0-9_-]+(\.[a-zA-Z0-9_-]+)*\.[a-zA-Z]{2,}$";
 
                 // Regex.IsMatch throws on null input, and the catch turns that into false.
                 if (Regex.IsMatch(enderecoEmail, expressao))

@@ -34,6 +34,10 @@ namespace Mercado.Tests
             {
                 AbrirLogin(app);
                 Assert.Contains("ALERT \"Atenção!\" \"Campo Login em branco.\"", app.Executar("tap Entrar"));
+                // A domain with a hyphen or a digit is an address; text around one is not.
+                Assert.Contains("\"Este usúario esta inativo, excluido ou ainda não foi cadastrado.\"",
+                    Executar(app, "type Email_Entry bia@mercado-24h.com.br", "type Senha_Entry 654321", "tap Entrar"));
+                Assert.Contains("\"Email inválido.\"", Executar(app, "type Email_Entry ana@exemplo.com.br, bia", "tap Entrar"));
                 Assert.Contains("\"E-MAIL ou SENHA inválido.\"",
                     Executar(app, "type Email_Entry ana@exemplo.com.br", "type Senha_Entry 654321", "tap Entrar"));
                 var tela = Executar(app, "type Senha_Entry 123456", "tap Entrar");
