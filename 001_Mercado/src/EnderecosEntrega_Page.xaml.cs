@@ -223,8 +223,8 @@ namespace Mercado {
 
         private void Enderecos_ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            // Only user addresses are EntidadeEndereco; a tapped store address leaves this null.
-            EnderecoSelecionado = e.Item as EntidadeEndereco;
+            // User addresses are EntidadeEndereco; store addresses are EntidadeEnderecoResumido.
+            EnderecoSelecionado = e.Item;
             JsonManager.PostSerialize("dcEndereco", e.Item as EntidadeEndereco, typeof(EntidadeEndereco));
             Navigation.PopAsync();
         }

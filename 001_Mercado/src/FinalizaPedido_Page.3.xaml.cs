@@ -410,7 +410,14 @@ namespace Mercado
             TelFixo_Entry.Unfocus();
 
             // Preencher Grid Exibição do endereço
-            if (EnderecosEntrega_Page.EnderecoSelecionado != null)
+            // A store address chosen for pickup only replaces the address shown, as the branch's
+            // main address does.
+            if (EnderecosEntrega_Page.EnderecoSelecionado is EntidadeEnderecoResumido enderecoRetirada)
+            {
+                enderecoSelecionado = CastEntidadeEnderecoResumidoToEntidadeEndereco(enderecoRetirada);
+                SetEnderecoLayout();
+            }
+            else if (EnderecosEntrega_Page.EnderecoSelecionado != null)
             {
                 DialogProgress(true);
 

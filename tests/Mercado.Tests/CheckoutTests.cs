@@ -62,6 +62,8 @@ namespace Mercado.Tests
                 Assert.Contains("LogradouroNumero_label \"Rua da Aurora, 1200\"", tela);
                 Assert.Contains("Sua compra estará disponível para retirada", tela);
                 Assert.DoesNotContain("Amanhão", tela);
+                app.Executar("tap MeusEnderecos_Grid");
+                Assert.Contains("LogradouroNumero_label \"Rua do Amparo, 85\"", app.Executar("row Enderecos_ListView 1"));
             }
         }
 
