@@ -590,6 +590,8 @@ namespace Mercado
                     }
                     catch (Exception ex)
                     {
+                        DialogProgress(false);
+                        DisplayAlert("Atenção", "Não foi possível recuperar seu endereço principal.", "Ok");
                     }
                 })
             ;}){ IsBackground = true }.Start();
