@@ -371,9 +371,8 @@ namespace Mercado
                 return ManagerCarrinho.GetPrecoTotalProduto_Carrinho() + entidadeTaxaEntrega.TaxaEntrega;
             }
 
-            // A delivery order whose fee entity is not loaded yet totals 0, which makes every cash
-            // amount pass the check in Aceitar_Button_Clicked.
-            return 0;
+            // A delivery order whose fee entity is not loaded yet totals the products alone.
+            return ManagerCarrinho.GetPrecoTotalProduto_Carrinho();
         }
 
         /// <summary>
