@@ -42,14 +42,28 @@ namespace Mercado
             OpenUrlAppMaps(LogradouroNumero_Loja_label.Text, BairroCidadeEstado_Loja_label.Text);
         }
 
-        private void TelCelular_TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private async void TelCelular_TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            PhoneDialer.Open(GetTefefoneSemMascara(StorageEmpresa.TelefoneCelularLoja));
+            try
+            {
+                PhoneDialer.Open(GetTefefoneSemMascara(StorageEmpresa.TelefoneCelularLoja));
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Atenção", "Não foi possível realizar a ligação neste momento.", "OK");
+            }
         }
 
-        private void TelFixo_TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private async void TelFixo_TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            PhoneDialer.Open(GetTefefoneSemMascara(StorageEmpresa.TelefoneLoja));
+            try
+            {
+                PhoneDialer.Open(GetTefefoneSemMascara(StorageEmpresa.TelefoneLoja));
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Atenção", "Não foi possível realizar a ligação neste momento.", "OK");
+            }
         }
 
         private void SetNotaInfoFuncaoLigarTelefoneDevice()
