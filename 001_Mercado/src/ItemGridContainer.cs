@@ -24,12 +24,11 @@ namespace Mercado
             // the page layout.
             BackgroundColor = Stylesheet.DefaultBackgroundColor;
             this.Foto = new Image() { Source = prod.UrlFoto };
-            // The label properties are not created in this constructor, so this assignment relies
-            // on them already existing.
-            this.NomeProduto.Text = prod.NomeProduto;
-            this.Preco.Text = prod.Preco.ToString("C");
-            this.PrecoAntigo.Text = "R$ " + prod.PrecoAntigo;
-            Quantidade_Label.Text = prod.Qtd.ToString();
+            // The label properties are created in this constructor from the product data.
+            this.NomeProduto = new Label() { Text = prod.NomeProduto };
+            this.Preco = new Label() { Text = prod.Preco.ToString("C") };
+            this.PrecoAntigo = new Label() { Text = "R$ " + prod.PrecoAntigo };
+            Quantidade_Label = new Label() { Text = prod.Qtd.ToString() };
             Label lb = new Label() { Text = prod.Id.ToString() };
             this.SetId(lb);
             this.SetObjetcProduto(prod);
