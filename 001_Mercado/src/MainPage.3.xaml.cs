@@ -926,9 +926,10 @@ namespace Mercado
                 {
                     FotoProduto_Dialog_image.Source = null; // Resetando propriedade em dialogprodutos
                     // The dialog loads the image from the URL with "app" replaced by "site".
-                    // String.Replace changes every occurrence, not only the first. An empty
-                    // UrlFoto makes new Uri throw on the main thread.
-                    FotoProduto_Dialog_image.Source = new UriImageSource { CachingEnabled = false, Uri = new Uri(produto.UrlFoto.Replace("app", "site")) };
+                    // String.Replace changes every occurrence, not only the first. An empty or
+                    // non-absolute UrlFoto leaves the image empty.
+                    if (Uri.TryCreate(produto.UrlFoto.Replace("app", "site"), UriKind.Absolute, out Uri urlFoto))
+                        FotoProduto_Dialog_image.Source = new UriImageSource { CachingEnabled = false, Uri = urlFoto };
                 });
             }))
             { IsBackground = true }.Start();
