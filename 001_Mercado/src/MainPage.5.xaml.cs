@@ -469,7 +469,7 @@ namespace Mercado
                 {
                     DialogProgress(true);
                     // DialogProgress is opened before the await. If the request throws, the outer
-                    // catch is empty and nothing in this method closes the dialog.
+                    // catch closes the dialog and shows a message.
                     List<EntidadeSecaoProdutos> s = await http.GetHttpAsync(string.Format("Produtos.svc/getSecoesDepartamento?departamentoId={0}&codEmpresa={1}", AppData.produtoGridControl.IdDepartamento, StorageEmpresa.IdEmpresa));
 
                     new Thread(new ThreadStart(() =>
@@ -530,7 +530,8 @@ namespace Mercado
                 }
                 catch (Exception)
                 {
-
+                    DialogProgress(false);
+                    await DisplayAlert("Atenção", "Não foi possível carregar os produtos do grupo.", "Ok");
                 }
             }
             else
