@@ -227,11 +227,18 @@ namespace Mercado
                             // The expected format is "MostrarUmPedido;id". For example,
                             // "MostrarUmPedido;42" sets IdPedido to 42 before the orders page
                             // opens. Any fields past the second are ignored.
-                            string[] param = StorageNotificacaoPush.PaginaComParametro.Split(';');
-                            if (param[0] == "MostrarUmPedido")
+                            try
                             {
-                                MeusPedidos_Page.IdPedido = int.Parse(param[1].ToString());
-                                CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusPedidos");
+                                string[] param = StorageNotificacaoPush.PaginaComParametro.Split(';');
+                                if (param[0] == "MostrarUmPedido")
+                                {
+                                    MeusPedidos_Page.IdPedido = int.Parse(param[1].ToString());
+                                    CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusPedidos");
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+
                             }
                             
                         }

@@ -134,6 +134,8 @@ namespace Mercado.Tests
             tela = app.Executar("push Produto=Pesquisa;arroz Mensagem=Oferta");
             Assert.StartsWith("== MainPage \"Resultado\"", tela);
             Assert.Contains("ALERT \"Mercado Modelo Boa Vista\" \"Oferta\"", tela);
+            // An order push with no order number opens nothing.
+            Assert.StartsWith("== MainPage \"Resultado\"", app.Executar("push PaginaParametro=MostrarUmPedido"));
             Assert.Empty(app.Erros);
         }
     }
