@@ -60,9 +60,10 @@ namespace Mercado
                     }
                 }
 
-                // Both lists are checked together: when either one is missing, both are reloaded
-                // through CarregaProdutoPagina instead of being built from AppData.
-                if (AppData.produtoSelecao == null || AppData.produtoNovidade == null)
+                // Both lists are checked together: when either one or its products is missing, both
+                // are reloaded through CarregaProdutoPagina instead of being built from AppData.
+                if (AppData.produtoSelecao == null || AppData.produtoNovidade == null
+                    || AppData.produtoSelecao.Products == null || AppData.produtoNovidade.Products == null)
                 {
                     if (await CarregaProdutoPagina() == false)
                     {
@@ -90,15 +91,14 @@ namespace Mercado
                     this.SelectedLineSection.Produtos = produtos;
 
                     // Products is cleared once the controls are built, so the next appearance
-                    // finds produtoSelecao non-null with no products and would fail inside this
-                    // loop.
+                    // finds produtoSelecao non-null with no products and reloads both lists.
                     AppData.produtoSelecao.Products = null;
                 }
 
                 // This block also runs right after CarregaProdutoPagina, so the weekly-pick
                 // section is only built on the cached path, while the trending section is built on
                 // both paths.
-                if (AppData.produtoNovidade != null)
+                if (AppData.produtoNovidade != null && AppData.produtoNovidade.Products != null)
                 {
                     var max = AppData.produtoNovidade.LengthProdutos;
                     ProdutoGridControl[] produtos = new ProdutoGridControl[max];
