@@ -565,13 +565,13 @@ namespace Mercado
                     // The favourites page is excluded, so it never pages in more products.
                     if (isBottom && base.Title != "Favoritos")
                     {
+                        // isScrolled is cleared before the fetch is posted, so the scroll events
+                        // that arrive until it runs do not start the same fetch again.
+                        isScrolled = false;
                         new Thread(() =>
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                // isScrolled is cleared before the fetch, so the scroll events
-                                // that arrive while it runs do not start the same fetch again.
-                                isScrolled = false;
                                 RecuperarProdutosGruposScroll_Web();
                             });
                         }).Start();
