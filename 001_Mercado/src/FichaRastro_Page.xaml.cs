@@ -241,12 +241,14 @@ namespace Mercado
                     this.FotoProduto_Dialog_image.Source = null;
 
                     // The photo URL has "app" replaced by "site", which affects every occurrence
-                    // in the string. Caching is off, so each open downloads the image again.
-                    this.FotoProduto_Dialog_image.Source = new UriImageSource()
-                    {
-                        CachingEnabled = false,
-                        Uri = new Uri((produto.UrlFoto.Replace("app", "site")))
-                    };
+                    // in the string. Caching is off, so each open downloads the image again. An
+                    // empty or non-absolute UrlFoto leaves the image empty.
+                    if (Uri.TryCreate(produto.UrlFoto.Replace("app", "site"), UriKind.Absolute, out Uri urlFoto))
+                        this.FotoProduto_Dialog_image.Source = new UriImageSource()
+                        {
+                            CachingEnabled = false,
+                            Uri = urlFoto
+                        };
 
 
                     Foto_Clube_Image.IsVisible = produto.IsClube;

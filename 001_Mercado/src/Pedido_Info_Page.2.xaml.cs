@@ -320,8 +320,10 @@ namespace Mercado
          Estoque_StackLayout.IsVisible = false;
          FotoProduto_Dialog_image.Source = null;
          // Source is first set to null so that setting it again with caching turned off reloads
-         // the picture, even when the URL is the same as before.
-         FotoProduto_Dialog_image.Source = new UriImageSource { CachingEnabled = false, Uri = new Uri(produto.UrlFoto.Replace("app", "site")) };
+         // the picture, even when the URL is the same as before. An empty or non-absolute UrlFoto
+         // leaves the image empty.
+         if (Uri.TryCreate(produto.UrlFoto.Replace("app", "site"), UriKind.Absolute, out Uri urlFoto))
+            FotoProduto_Dialog_image.Source = new UriImageSource { CachingEnabled = false, Uri = urlFoto };
          NomeProduto_Dialog_Label.Text = produto.NomeProduto;
          Descricao_Dialog_Label.Text = produto.Descricao;
          preco_Dialog_Label.Text = "R$ " + produto.Preco.ToString("N");
