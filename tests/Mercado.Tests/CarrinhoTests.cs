@@ -3,7 +3,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// The cart page and the choice of delivery or pickup (issue 11), as Ana (seeded, one address in Recife) uses them.
+    /// The cart page and the choice of delivery or pickup, as Ana (seeded, one address in Recife) uses them.
     /// Stand-in data: Amaciante R$ 14,90 un; Cebola R$ 5,49/kg in steps of 250 g with 400 g in stock; Picanha R$ 79,90/kg;
     /// minimums: delivery Recife R$ 50, Olinda R$ 70, pickup R$ 30.
     /// </summary>

@@ -4,7 +4,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// A home e a navegação pelo catálogo (issue 6), sobre os dados do servidor stand-in.
+    /// A home e a navegação pelo catálogo, sobre os dados do servidor stand-in.
     /// </summary>
     public class CatalogoTests
     {

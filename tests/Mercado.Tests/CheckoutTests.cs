@@ -4,7 +4,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// A checkout (issue 12) as Ana (seeded, address in Recife: fee R$ 7,90) makes it: 4 rice bags of R$ 22,90 = R$ 91,60.
+    /// A checkout as Ana (seeded, address in Recife: fee R$ 7,90) makes it: 4 rice bags of R$ 22,90 = R$ 91,60.
     /// </summary>
     public class CheckoutTests
     {
@@ -76,7 +76,7 @@ namespace Mercado.Tests
             Assert.Contains("\"A data de validade do cupom expirou\"", app.Executar("tap VERIFICAR"));
             app.Executar("type Cupom_Voucher_Entry BEMVINDO10");
             Assert.Contains("\"Desconto de 10% no total da sua compra!\"", app.Executar("tap VERIFICAR"));
-            // 91,60 + 7,90 - 9,16 = 90,34: R$ 95,00 is enough (S11: it was checked against 99,50).
+            // 91,60 + 7,90 - 9,16 = 90,34: R$ 95,00 is enough: the change is checked against the total less the coupon, not 99,50.
             Assert.Contains("Total_Dialog_label \"R$ 90,34\"", app.Executar("row FormaPagamento_ListView 0"));
             app.Executar("type ValorPagar_Entry 9500");
             app.Executar("tap OK");
@@ -116,7 +116,7 @@ namespace Mercado.Tests
             app.Executar("answer CONFIRMAR E IR PARA PAGAMENTO");
             foreach (var c in new[] { "type NumeroCartao_Entry 4111111111111112", "type NomeTitularCartao_Entry Ana Souza", "type CodigoSeguranca_Entry 123" })
                 app.Executar(c);
-            if (DateTime.Today.Month > 1)   // S14: a month already past this year
+            if (DateTime.Today.Month > 1)   // a month already past this year
                 Assert.Contains("\"Validade do cartão está vencida!\"", app.Executar($"type DataValidadeCartao_Entry {DateTime.Today.AddMonths(-1):MMyy}"));
             app.Executar($"type DataValidadeCartao_Entry 12{DateTime.Today.AddYears(2):yy}");
             Assert.Contains("\"Pagamento não aprovado.", app.Executar("tap PAGAR"));

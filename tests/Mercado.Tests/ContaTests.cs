@@ -3,7 +3,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// Issue 9: entrar e sair, cadastrar-se, meus dados e excluir a conta, pelo menu lateral do aplicativo.
+    /// Entrar e sair, cadastrar-se, meus dados e excluir a conta, pelo menu lateral do aplicativo.
     /// </summary>
     public class ContaTests
     {

@@ -4,7 +4,7 @@ using static Mercado.Tests.ContaTests;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// Issue 10: adicionar um endereço pelo CEP, achar o CEP pela rua, meus endereços.
+    /// Adicionar um endereço pelo CEP, achar o CEP pela rua, meus endereços.
     /// </summary>
     public class EnderecoTests
     {

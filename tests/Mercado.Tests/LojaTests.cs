@@ -6,7 +6,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// O primeiro uso, a troca de loja, as informações da loja e os itens do menu lateral (issue 14).
+    /// O primeiro uso, a troca de loja, as informações da loja e os itens do menu lateral.
     /// </summary>
     public class LojaTests
     {

@@ -3,7 +3,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// Meus pedidos, um pedido, cancelar, refazer, notificações e push (issue 13), como Ana (semeada: pedidos 1001 entregue,
+    /// Meus pedidos, um pedido, cancelar, refazer, notificações e push, como Ana (semeada: pedidos 1001 entregue,
     /// 1002 cancelado; três notificações não lidas).
     /// </summary>
     public class PedidosTests

@@ -3,7 +3,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// A pesquisa de produtos na home (issue 7), sobre os dados do servidor stand-in.
+    /// A pesquisa de produtos na home, sobre os dados do servidor stand-in.
     /// </summary>
     public class PesquisaTests
     {

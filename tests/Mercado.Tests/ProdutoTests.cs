@@ -4,7 +4,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// O diálogo do produto, o carrinho a partir do catálogo, favoritos, compartilhar, o clube e o carrinho abandonado (issue 8).
+    /// O diálogo do produto, o carrinho a partir do catálogo, favoritos, compartilhar, o clube e o carrinho abandonado.
     /// </summary>
     public class ProdutoTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// As receitas e o churrasqueiro (issue 15).
+    /// As receitas e o churrasqueiro.
     /// </summary>
     public class ReceitasTests
     {
