@@ -180,8 +180,8 @@ namespace Mercado
                                 }
                             }
 
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
-                                CategoriasMasterDetailPageMaster.mainPage.InsertOfertaDepartamentoHome(departamentosOferta);
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
+                                CategoriasMasterDetailPageMaster.menuLateral.InsertOfertaDepartamentoHome(departamentosOferta);
 
                         }
                     }

@@ -217,9 +217,9 @@ namespace Mercado
 
                             // Lets the menu page, when it exists, refresh its branch-dependent
                             // entries after IsFilials changes.
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
                             {
-                                CategoriasMasterDetailPageMaster.mainPage.ManagerExistenciaFiliais();
+                                CategoriasMasterDetailPageMaster.menuLateral.ManagerExistenciaFiliais();
                             }
                         }
                     }
@@ -289,7 +289,7 @@ namespace Mercado
             StorageEmpresa.TelefoneCelularLoja = filial.TelCelular;
             StorageEmpresa.SiteUrl = filial.Url;
 
-            Storage.EnderecoEmpresaJson = Endereco.GetEnderecoFromJsonString(new Endereco()
+            Storage.EnderecoEmpresaJson = Endereco.GetJsonStringFromEndereco(new Endereco()
             {
                 Id = filial.Endereco.EnderecoId,
                 Cep = filial.Endereco.CEP,
@@ -301,9 +301,9 @@ namespace Mercado
                 Uf = filial.Endereco.Estado
             });
 
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
-                CategoriasMasterDetailPageMaster.mainPage.SetLabelsInfoLoja();                
+                CategoriasMasterDetailPageMaster.menuLateral.SetLabelsInfoLoja();                
             }
         }
 

@@ -687,7 +687,7 @@ namespace Mercado
                 PaticiparClube2_Label.Text = Storage.NomeDoClubeDaEmpresa.ToUpper();
             }
         }
-        private void IsItemBarExcluir()
+        private void CriarItemBarExcluir()
         {
             // >>> ADICINAR DELETAR USUARIO
             ToolbarItem toolbarItem = new ToolbarItem
@@ -727,7 +727,7 @@ namespace Mercado
                     // In update mode the fields are filled from local storage, then refreshed from
                     // the web.
                     RecuperarUsuarioParaCamposDaPagina_ArmazenamentoLocal();
-                    IsItemBarExcluir(); // Gera item para Excluir
+                    CriarItemBarExcluir(); // Gera item para Excluir
                     Salvar_Button.Text = "Atualizar";
                     Title = "Meus dados";
 

@@ -125,9 +125,9 @@ namespace Mercado
                     {
                         try
                         {
-                            string UrlUsuario = server.GetUrl("Enderecos.svc/isLimiteDistanciEntrega?codEmpresa=" + StorageEmpresa.IdEmpresa.ToString());
+                            string url = server.GetUrl("Enderecos.svc/isLimiteDistanciEntrega?codEmpresa=" + StorageEmpresa.IdEmpresa.ToString());
                             server.CreateWebClientGET();
-                            server.proxy.DownloadStringAsync(new Uri(UrlUsuario));
+                            server.proxy.DownloadStringAsync(new Uri(url));
                             server.proxy.DownloadStringCompleted += VerificaLojaLimeteEntregaPorDistancia_DownloadStringCompleted;
                         }
                         catch (Exception e)
@@ -239,9 +239,9 @@ namespace Mercado
                 {
                     // The hyphen is removed before building the query, so "12345-678" is sent as
                     // "12345678".
-                    string UrlUsuario = server.GetUrl("Enderecos.svc/getEndereco?cep=" + Cep_Entry.Text.Replace("-", "").Trim());
+                    string url = server.GetUrl("Enderecos.svc/getEndereco?cep=" + Cep_Entry.Text.Replace("-", "").Trim());
                     server.CreateWebClientGET();
-                    server.proxy.DownloadStringAsync(new Uri(UrlUsuario));
+                    server.proxy.DownloadStringAsync(new Uri(url));
                     server.proxy.DownloadStringCompleted += StarWebServiceCep_DownloadStringCompleted;
                 }
                 catch (Exception c)
@@ -623,9 +623,9 @@ namespace Mercado
                 DialogProgress(true);
                 try
                 {
-                    string UrlUsuario = server.GetUrl("Empresa.svc/getCidadesEstadoEntrega?codEmpresa=" + StorageEmpresa.IdEmpresa.ToString());
+                    string url = server.GetUrl("Empresa.svc/getCidadesEstadoEntrega?codEmpresa=" + StorageEmpresa.IdEmpresa.ToString());
                     server.CreateWebClientGET();
-                    server.proxy.DownloadStringAsync(new Uri(UrlUsuario));
+                    server.proxy.DownloadStringAsync(new Uri(url));
                     server.proxy.DownloadStringCompleted += RecuperaCidadesEstadoEntrega_DownloadStringCompleted;
                 }
                 catch (Exception ex)
@@ -692,13 +692,13 @@ namespace Mercado
                     {
                         try
                         {
-                            string UrlUsuario = server.GetUrl("Enderecos.svc/getEnderecos");
+                            string url = server.GetUrl("Enderecos.svc/getEnderecos");
                             string postData = JsonManager.PostSerialize("codUsuario", StorageUsuario.UserID, typeof(int));
                             // A fresh BaseServer is created so this POST gets its own client
                             // rather than the one used by the GET requests above.
                             server = new BaseServer();
                             server.CreateWebClientPOST();
-                            server.proxy.UploadStringAsync(new Uri(UrlUsuario), "POST", postData);
+                            server.proxy.UploadStringAsync(new Uri(url), "POST", postData);
                             server.proxy.UploadStringCompleted += RecuperaUsuario_UploadStringCompleted;
                         }
                         catch (Exception ex)
@@ -791,13 +791,13 @@ namespace Mercado
                 try
                 {
                     EnderecoJson = GetDCEndereco();
-                    string UrlUsuario = server.GetUrl("Enderecos.svc/novoEndereco");
+                    string url = server.GetUrl("Enderecos.svc/novoEndereco");
                     string postData = JsonManager.PostSerialize("dcEndereco", EnderecoJson, typeof(DCEndereco));
                     // A fresh client per save keeps this completion handler from being attached to
                     // a client that already carries other handlers.
                     server = new BaseServer();
                     server.CreateWebClientPOST();
-                    server.proxy.UploadStringAsync(new Uri(UrlUsuario), "POST", postData);
+                    server.proxy.UploadStringAsync(new Uri(url), "POST", postData);
                     server.proxy.UploadStringCompleted += CadastrarEndereco_UploadStringCompleted;
                 }
                 catch (Exception)
@@ -870,13 +870,13 @@ namespace Mercado
                     // The full address is kept so CadastrarEndereco can rebuild it after the
                     // distance check; that call recreates it from the controls anyway.
                     EnderecoJson = GetDCEndereco();
-                    string UrlUsuario = server.GetUrl("Enderecos.svc/isValidaDistanciEntregaEndereco");
+                    string url = server.GetUrl("Enderecos.svc/isValidaDistanciEntregaEndereco");
                     // The distance check sends the short form built from the controls, not the
                     // DCEndereco.
                     string postData = JsonManager.PostSerialize("enderecoCliente", GetEntidadeEnderecoResumidoDosControles(), typeof(EntidadeEnderecoResumido));
                     server = new BaseServer();
                     server.CreateWebClientPOST();
-                    server.proxy.UploadStringAsync(new Uri(UrlUsuario), "POST", postData);
+                    server.proxy.UploadStringAsync(new Uri(url), "POST", postData);
                     server.proxy.UploadStringCompleted += ValidaEnderecoPorDistancia_UploadStringCompleted;
                 }
                 catch (Exception c)

@@ -16,7 +16,7 @@ namespace Mercado
         /// <summary>
         /// O menu lateral em uso; as outras páginas o chamam por aqui.
         /// </summary>
-        public static CategoriasMasterDetailPageMaster mainPage;
+        public static CategoriasMasterDetailPageMaster menuLateral;
 
         private BaseServer http;
 
@@ -34,7 +34,7 @@ namespace Mercado
         public CategoriasMasterDetailPageMaster()
         {
             InitializeComponent();
-            mainPage = this;
+            menuLateral = this;
             http = new BaseServer();
 
             SetLabelsInfoLoja();

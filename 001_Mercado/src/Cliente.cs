@@ -185,32 +185,29 @@ namespace Mercado
         /// </summary>
         public static Entry MaskCPF(Entry Cpf_Entry, TextChangedEventArgs e)
         {
-            Entry cpf = Cpf_Entry;
-            var entry = e;
-
             // Setting Text raises TextChanged again. The two inequality checks end that loop once
             // the masked text is in place.
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var digitos = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(Cpf_Entry.MaxLength);
-                if (phoneNumber.Length > Cpf_Entry.MaxLength)
+                digitos = digitos.PadRight(Cpf_Entry.MaxLength);
+                if (digitos.Length > Cpf_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(Cpf_Entry.MaxLength);
+                    digitos = digitos.Remove(Cpf_Entry.MaxLength);
                 }
 
                 // 11 digits "12345678901" become "123.456.789-01".
-                phoneNumber = phoneNumber.Insert(3, ".").Insert(7, ".").Insert(11, "-").TrimEnd(' ', '.', '-');
+                digitos = digitos.Insert(3, ".").Insert(7, ".").Insert(11, "-").TrimEnd(' ', '.', '-');
 
 
-                if (cpf.Text != phoneNumber)
+                if (Cpf_Entry.Text != digitos)
                 {
-                    cpf.Text = phoneNumber;
+                    Cpf_Entry.Text = digitos;
                 }
             }
 
-            return cpf;
+            return Cpf_Entry;
         }
 
         /// <summary>
@@ -218,29 +215,26 @@ namespace Mercado
         /// </summary>
         public static Entry Mask_DataAniversario(Entry DataAniversario_Entry, TextChangedEventArgs e)
         {
-            Entry dataaniversario = DataAniversario_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var digitos = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(dataaniversario.MaxLength);
-                if (phoneNumber.Length > dataaniversario.MaxLength)
+                digitos = digitos.PadRight(DataAniversario_Entry.MaxLength);
+                if (digitos.Length > DataAniversario_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(dataaniversario.MaxLength);
+                    digitos = digitos.Remove(DataAniversario_Entry.MaxLength);
                 }
 
-                phoneNumber = phoneNumber.Insert(2, "/").Insert(5, "/").TrimEnd(' ', '/', '/');
+                digitos = digitos.Insert(2, "/").Insert(5, "/").TrimEnd(' ', '/', '/');
 
 
-                if (dataaniversario.Text != phoneNumber)
+                if (DataAniversario_Entry.Text != digitos)
                 {
-                    dataaniversario.Text = phoneNumber;
+                    DataAniversario_Entry.Text = digitos;
                 }
             }
 
-            return dataaniversario;
+            return DataAniversario_Entry;
         }
 
         /// <summary>
@@ -249,29 +243,26 @@ namespace Mercado
         /// </summary>
         public static Entry Mask_TelefoneCelular(Entry Telefone_Entry, TextChangedEventArgs e)
         {
-            Entry telefone = Telefone_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var phoneNumber = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(telefone.MaxLength);
-                if (phoneNumber.Length > telefone.MaxLength)
+                phoneNumber = phoneNumber.PadRight(Telefone_Entry.MaxLength);
+                if (phoneNumber.Length > Telefone_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(telefone.MaxLength);
+                    phoneNumber = phoneNumber.Remove(Telefone_Entry.MaxLength);
                 }
 
                 phoneNumber = phoneNumber.Insert(0, "(").Insert(3, ")").Insert(4, " ").Insert(10, "-").TrimEnd('(',' ', ')', '-');
 
 
-                if (telefone.Text != phoneNumber)
+                if (Telefone_Entry.Text != phoneNumber)
                 {
-                    telefone.Text = phoneNumber;
+                    Telefone_Entry.Text = phoneNumber;
                 }
             }
 
-            return telefone;
+            return Telefone_Entry;
         }
 
         /// <summary>
@@ -280,29 +271,26 @@ namespace Mercado
         /// </summary>
         public static Entry Mask_TelefoneFixo(Entry Telefone_Entry, TextChangedEventArgs e)
         {
-            Entry telefone = Telefone_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var phoneNumber = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(telefone.MaxLength);
-                if (phoneNumber.Length > telefone.MaxLength)
+                phoneNumber = phoneNumber.PadRight(Telefone_Entry.MaxLength);
+                if (phoneNumber.Length > Telefone_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(telefone.MaxLength);
+                    phoneNumber = phoneNumber.Remove(Telefone_Entry.MaxLength);
                 }
 
                 phoneNumber = phoneNumber.Insert(0, "(").Insert(3, ")").Insert(4, " ").Insert(9, "-").TrimEnd('(', ' ', ')', '-');
 
 
-                if (telefone.Text != phoneNumber)
+                if (Telefone_Entry.Text != phoneNumber)
                 {
-                    telefone.Text = phoneNumber;
+                    Telefone_Entry.Text = phoneNumber;
                 }
             }
 
-            return telefone;
+            return Telefone_Entry;
         }
 
         /// <summary>
@@ -311,28 +299,25 @@ namespace Mercado
         /// </summary>
         public static Entry MaskNumeroCartao(Entry NumeroCartao_Entry, TextChangedEventArgs e)
         {
-            Entry numerocartao = NumeroCartao_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var digitos = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(NumeroCartao_Entry.MaxLength);
-                if (phoneNumber.Length > NumeroCartao_Entry.MaxLength)
+                digitos = digitos.PadRight(NumeroCartao_Entry.MaxLength);
+                if (digitos.Length > NumeroCartao_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(NumeroCartao_Entry.MaxLength);
+                    digitos = digitos.Remove(NumeroCartao_Entry.MaxLength);
                 }
 
-                phoneNumber = phoneNumber.Insert(4, " ").Insert(9, " ").Insert(14, " ").Insert(19, " ").TrimEnd(' ',' ', ' ', ' ');
+                digitos = digitos.Insert(4, " ").Insert(9, " ").Insert(14, " ").Insert(19, " ").TrimEnd(' ',' ', ' ', ' ');
 
-                if (numerocartao.Text != phoneNumber)
+                if (NumeroCartao_Entry.Text != digitos)
                 {
-                    numerocartao.Text = phoneNumber;
+                    NumeroCartao_Entry.Text = digitos;
                 }
             }
 
-            return numerocartao;
+            return NumeroCartao_Entry;
         }
 
         /// <summary>
@@ -340,28 +325,25 @@ namespace Mercado
         /// </summary>
         public static Entry MaskValidadeCartao(Entry ValidadeCartao_Entry, TextChangedEventArgs e)
         {
-            Entry validadeCartao_Entry = ValidadeCartao_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var digitos = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(ValidadeCartao_Entry.MaxLength);
-                if (phoneNumber.Length > ValidadeCartao_Entry.MaxLength)
+                digitos = digitos.PadRight(ValidadeCartao_Entry.MaxLength);
+                if (digitos.Length > ValidadeCartao_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(ValidadeCartao_Entry.MaxLength);
+                    digitos = digitos.Remove(ValidadeCartao_Entry.MaxLength);
                 }
 
-                phoneNumber = phoneNumber.Insert(2, "/").TrimEnd(' ', '/');
+                digitos = digitos.Insert(2, "/").TrimEnd(' ', '/');
 
-                if (validadeCartao_Entry.Text != phoneNumber)
+                if (ValidadeCartao_Entry.Text != digitos)
                 {
-                    validadeCartao_Entry.Text = phoneNumber;
+                    ValidadeCartao_Entry.Text = digitos;
                 }
             }
 
-            return validadeCartao_Entry;
+            return ValidadeCartao_Entry;
         }
 
         /// <summary>
@@ -369,20 +351,17 @@ namespace Mercado
         /// </summary>
         public static Entry MaskSomenteNumeros(Entry Campo_Entry, TextChangedEventArgs e)
         {
-            Entry campo = Campo_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var digitos = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                if (campo.Text != phoneNumber)
+                if (Campo_Entry.Text != digitos)
                 {
-                    campo.Text = phoneNumber;
+                    Campo_Entry.Text = digitos;
                 }
             }
 
-            return campo;
+            return Campo_Entry;
         }
 
         /// <summary>

@@ -112,9 +112,9 @@ namespace Mercado
         }
 
         /// <summary>
-        /// Serializes the given address to JSON, whatever the name suggests.
+        /// Serializes the given address to JSON.
         /// </summary>
-        public static string GetEnderecoFromJsonString(Endereco endereco)
+        public static string GetJsonStringFromEndereco(Endereco endereco)
         {
             return JsonConvert.SerializeObject(endereco);
         }
@@ -149,29 +149,26 @@ namespace Mercado
         /// </summary>
         public static Entry Mask_Cep(Entry Cep_Entry, TextChangedEventArgs e)
         {
-            Entry cep = Cep_Entry;
-            var entry = e;
-
-            if (entry.NewTextValue != entry.OldTextValue)
+            if (e.NewTextValue != e.OldTextValue)
             {
-                var phoneNumber = Regex.Replace(entry.NewTextValue, "[^0-9]", "");
+                var digitos = Regex.Replace(e.NewTextValue, "[^0-9]", "");
 
-                phoneNumber = phoneNumber.PadRight(Cep_Entry.MaxLength);
-                if (phoneNumber.Length > Cep_Entry.MaxLength)
+                digitos = digitos.PadRight(Cep_Entry.MaxLength);
+                if (digitos.Length > Cep_Entry.MaxLength)
                 {
-                    phoneNumber = phoneNumber.Remove(Cep_Entry.MaxLength);
+                    digitos = digitos.Remove(Cep_Entry.MaxLength);
                 }
 
-                phoneNumber = phoneNumber.Insert(5, "-").TrimEnd(' ', '-');
+                digitos = digitos.Insert(5, "-").TrimEnd(' ', '-');
 
 
-                if (cep.Text != phoneNumber)
+                if (Cep_Entry.Text != digitos)
                 {
-                    cep.Text = phoneNumber;
+                    Cep_Entry.Text = digitos;
                 }
             }
 
-            return cep;
+            return Cep_Entry;
         }
     }
 }

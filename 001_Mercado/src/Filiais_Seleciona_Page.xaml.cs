@@ -101,11 +101,11 @@ namespace Mercado
 
 						//******************************************************************************************
 						//Atualiza informações em CategoriasMasterDetailPage.xaml-master
-						if (CategoriasMasterDetailPageMaster.mainPage != null)
+						if (CategoriasMasterDetailPageMaster.menuLateral != null)
 						{
 							// Runs after Storage.IsFilials is set so the master menu reads the
 							// updated value.
-							CategoriasMasterDetailPageMaster.mainPage.ManagerExistenciaFiliais();
+							CategoriasMasterDetailPageMaster.menuLateral.ManagerExistenciaFiliais();
 						}
                         //******************************************************************************************
                     }
@@ -199,7 +199,7 @@ namespace Mercado
 
             StorageEmpresa.SiteUrl = filial.Url;
 
-            Storage.EnderecoEmpresaJson = Endereco.GetEnderecoFromJsonString(new Endereco()
+            Storage.EnderecoEmpresaJson = Endereco.GetJsonStringFromEndereco(new Endereco()
             {
                 Id = filial.Endereco.EnderecoId,
 
@@ -221,11 +221,11 @@ namespace Mercado
 
             //******************************************************************************************
             //Atualiza informações em CategoriasMasterDetailPage.xaml-master
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 // Refreshes the store labels in the master menu so they match the newly saved
                 // store.
-                CategoriasMasterDetailPageMaster.mainPage.SetLabelsInfoLoja();
+                CategoriasMasterDetailPageMaster.menuLateral.SetLabelsInfoLoja();
             }
             //******************************************************************************************
         }
@@ -292,9 +292,9 @@ namespace Mercado
                 {
                     // The push device is disconnected before anything is written. If that fails,
                     // storage, cart and user stay exactly as they were.
-                    var deskDisposivoPush = new GerenciaUsuarioOneSignal().DesconectaDisposivoPush();
+                    var isDesconectado = new GerenciaUsuarioOneSignal().DesconectaDisposivoPush();
 
-					if (deskDisposivoPush)
+					if (isDesconectado)
 					{
 						// Verifica se a loja realiza entrega e retidara e seta na storage
 						SetControleEntregaRetirada_LimiteEntrega_Storage(filial);

@@ -80,15 +80,14 @@ namespace Mercado
                                     // includes the fee for the chosen mode, unlike the percentage
                                     // case that starts from TotalCompra. Example: TotalGeral 50.00
                                     // with a 60.00 coupon clamps to 0.00.
-                                    decimal temp = voucherPessoa.ValorDesconto;
-                                    DescontoVoucher = temp;
-                                    temp = TotalGeral - temp;
+                                    DescontoVoucher = voucherPessoa.ValorDesconto;
+                                    decimal total = TotalGeral - DescontoVoucher;
 
-                                    if (temp < 0)
+                                    if (total < 0)
                                     {
-                                        temp = 0;
+                                        total = 0;
                                     }
-                                    Total_label.Text = temp.ToString("C");
+                                    Total_label.Text = total.ToString("C");
                                     break;
                                 }
 
@@ -129,11 +128,11 @@ namespace Mercado
                     {
                         // The savings row appears only when the club amount is positive; if it is
                         // zero the grid keeps its previous visibility.
-                        Decimal temp = ManagerCarrinho.GetValorEconomiaClubeCarrinho();
-                        if (temp > 0)
+                        Decimal economiaClube = ManagerCarrinho.GetValorEconomiaClubeCarrinho();
+                        if (economiaClube > 0)
                         {
                             EconomiaClube_Text_Label.Text = "Economia no " + Storage.NomeDoClubeDaEmpresa;
-                            EconomiaClube_valor_Label.Text = "R$ " + temp.ToString("N");
+                            EconomiaClube_valor_Label.Text = "R$ " + economiaClube.ToString("N");
                             EconomiaClube_Grid.IsVisible = true;
                         }
                     }
@@ -692,25 +691,25 @@ namespace Mercado
 
         private string GetMensagemMensagemConcluindoPedido()
         {
-            string temp = "As imagens são meramente ilustrativas.\n\n" +
+            string mensagem = "As imagens são meramente ilustrativas.\n\n" +
                           "Produto sujeito a disponibilidade de estoque.";
 
             if (Storage.CodigoDepartamento == 0)
             {
-                temp += "\n\nOs produtos pesáveis podem sofrer variação de preço." +
+                mensagem += "\n\nOs produtos pesáveis podem sofrer variação de preço." +
                         "\n\nProdutos retornáveis como: Garrafas pet, garrafas de vidro e etc.. São necessário no momento da entrega ou retirada. A indisponibilidade implica em variação no preço do produto.";
             }
 
-            return temp;
+            return mensagem;
         }
 
         private async void MensagemConcluindoPedido(string mensagemBotaoConcluirPedido)
         {
-            bool temp = await this.DisplayAlert("CONCLUINDO PEDIDO",
+            bool confirmado = await this.DisplayAlert("CONCLUINDO PEDIDO",
                                                 GetMensagemMensagemConcluindoPedido(),
                                                 mensagemBotaoConcluirPedido, "Não");
 
-            if (temp)
+            if (confirmado)
             {
                 // Only an online payment marked pay now opens the card panel; pay-later online
                 // orders and in-store payments are sent straight away.

@@ -572,11 +572,11 @@ namespace Mercado
         {
             try
             {
-                var entidadeVoucher = new BaseServer();
+                var server = new BaseServer();
 
                 // The voucher panel is shown only when the company has the module turned on; any
                 // failure hides it.
-                PainelVoucher_Grid.IsVisible = await entidadeVoucher.GetBoolHttpAsync("Empresa.svc/getStatusModuloVoucher?idEmpresa=" + StorageEmpresa.IdEmpresa);
+                PainelVoucher_Grid.IsVisible = await server.GetBoolHttpAsync("Empresa.svc/getStatusModuloVoucher?idEmpresa=" + StorageEmpresa.IdEmpresa);
             }
             catch (Exception)
             {

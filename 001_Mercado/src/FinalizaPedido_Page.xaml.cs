@@ -860,16 +860,16 @@ namespace Mercado
             }
         }
 
-        private void SetImagensBandeiraCartaoAceito(StackLayout painelBandeiraCartao, StackLayout controleLista, List<EntidadeFormaPagamento> pagamentoOnlineDisponivel)
+        private void SetImagensBandeiraCartaoAceito(StackLayout painelBandeiraCartao, StackLayout controleLista, List<EntidadeFormaPagamento> formasPagamento)
         {
             controleLista.Children.Clear();
             painelBandeiraCartao.IsVisible = false;
 
-            if (pagamentoOnlineDisponivel != null && pagamentoOnlineDisponivel.Count > 0)
+            if (formasPagamento != null && formasPagamento.Count > 0)
             {
                 painelBandeiraCartao.IsVisible = true;
 
-                foreach (var item in pagamentoOnlineDisponivel)
+                foreach (var item in formasPagamento)
                 {
                     // Each accepted card brand becomes a 27-unit-high image loaded from its URL.
                     controleLista.Children.Add(new Image { HeightRequest = 27, Source = item.UrlFormaPagamento });

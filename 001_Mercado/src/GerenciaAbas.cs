@@ -47,7 +47,7 @@ namespace Mercado
             HideAllIndicadoresAbas();
             HideAllAbas();
 
-            SetFistAba();
+            SetFirstAba();
         }
 
         public int GetIndexAba()
@@ -147,7 +147,7 @@ namespace Mercado
             }
         }
 
-        void SetFistAba()
+        void SetFirstAba()
         {
             Abas[0].IsVisible = true;
             IndicadorAba[0].BackgroundColor = Color.White;

@@ -35,10 +35,10 @@ namespace Mercado
             this.SetObjectInControl();
         }
 
-        public ItemGridContainer(Grid fist, StackLayout second)
+        public ItemGridContainer(Grid container, StackLayout second)
         {
             BackgroundColor = Stylesheet.DefaultBackgroundColor;
-            this.Container = fist;
+            this.Container = container;
             this.ContainerProduto_Main = second;
 
             // The photo grid sits at child 0 or 1, and all the later positions are offsets from

@@ -125,9 +125,9 @@ namespace Mercado
                                 SalvarEmailSenha_ArmazenamentoLocal();
                                 SalvarUsuario_ArmazenamentoLocal(cliente);
 
-                                if (CategoriasMasterDetailPageMaster.mainPage != null)
+                                if (CategoriasMasterDetailPageMaster.menuLateral != null)
                                 {
-                                    CategoriasMasterDetailPageMaster.mainPage.ManagerDesconectarUsusario();
+                                    CategoriasMasterDetailPageMaster.menuLateral.ManagerDesconectarUsusario();
                                 }
 
                                 if ((Storage.IsClubeDaEmpresaAtivo == true) && (ManagerCarrinho.produtoViewModel_Carrinho != null) && (ManagerCarrinho.produtoViewModel_Carrinho.Produtos != null) && (ManagerCarrinho.produtoViewModel_Carrinho.Produtos.Count > 0))

@@ -18,7 +18,7 @@ namespace Mercado
 		/// <summary>
 		/// Throws when the list is empty. The carousel starts again at the first banner (a reload of the home).
 		/// </summary>
-		public Image GetFistBanner()
+		public Image GetFirstBanner()
 		{
 			Index = 0;
 			return new Image()
@@ -31,7 +31,7 @@ namespace Mercado
 			};
 		}
 
-		public Image GetNextUrl()
+		public Image GetNextBanner()
 		{
 			var Imagem = new Image();
 
@@ -67,7 +67,7 @@ namespace Mercado
 			return Imagem;
 		}
 
-		public Image GetBackUrl()
+		public Image GetBackBanner()
 		{
 			var Imagem = new Image();
 

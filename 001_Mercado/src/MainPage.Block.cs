@@ -11,12 +11,12 @@ namespace Mercado
 	{
 		private void Pesquisar_PorDepartamento_Padaria()
 		{
-			if (CategoriasMasterDetailPageMaster.mainPage != null)
+			if (CategoriasMasterDetailPageMaster.menuLateral != null)
 			{
 				Modelo_PorDepartamento_Padaria();
 				// The department grid control must be filled by the preceding call before its id
 				// and name are read here.
-				CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+				CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
 				RecuperarGrupos_Web();
 			}
 		}
@@ -461,7 +461,7 @@ namespace Mercado
 			{
 				if (StorageUsuario.UserID == "")
 				{
-					CategoriasMasterDetailPageMaster.mainPage.GerenciaUsuarioToSendPage();
+					CategoriasMasterDetailPageMaster.menuLateral.GerenciaUsuarioToSendPage();
 				}
 				else
 				{
@@ -863,9 +863,9 @@ namespace Mercado
 						Pedido_Info_Page.IsNewPedido = false;
 						AwakeLoadHome();
 
-						if (CategoriasMasterDetailPageMaster.mainPage != null)
+						if (CategoriasMasterDetailPageMaster.menuLateral != null)
 						{
-							CategoriasMasterDetailPageMaster.mainPage.GetDepartamentoOuGrupo();				
+							CategoriasMasterDetailPageMaster.menuLateral.GetDepartamentoOuGrupo();				
 						}
 					}
 					else
@@ -951,9 +951,9 @@ namespace Mercado
 			{
 				((NavigationPage)Application.Current.MainPage).BarBackgroundColor = Stylesheet.DefaultBackgroundColor2;
 
-				if (CategoriasMasterDetailPageMaster.mainPage != null)
+				if (CategoriasMasterDetailPageMaster.menuLateral != null)
 				{
-					CategoriasMasterDetailPageMaster.mainPage.SetColorBarraTituloMenu();
+					CategoriasMasterDetailPageMaster.menuLateral.SetColorBarraTituloMenu();
 				}
 
 				MaisCategorias_LayoutViewSecond_Grid.BackgroundColor = Stylesheet.DefaultBackgroundColor;

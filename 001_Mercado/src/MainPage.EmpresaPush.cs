@@ -83,8 +83,8 @@ namespace Mercado
                             {
                                 // An inactive store is reported only when the master page exists.
                                 // Otherwise the inactive status is dropped without any notice.
-                                if(CategoriasMasterDetailPageMaster.mainPage != null)
-                                    CategoriasMasterDetailPageMaster.mainPage.ShowPageFilialStatusInativo(status);
+                                if(CategoriasMasterDetailPageMaster.menuLateral != null)
+                                    CategoriasMasterDetailPageMaster.menuLateral.ShowPageFilialStatusInativo(status);
                             }
                         }
                         else
@@ -117,8 +117,8 @@ namespace Mercado
                         // leaves IsFilials unchanged.
                         Storage.IsFilials = await http.GetBoolHttpAsync("Empresa.svc/isEmpresaPossuiFiliais?codEmpresa=" + Storage.IdEmpresaPrincipal.ToString());
 
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
-                                CategoriasMasterDetailPageMaster.mainPage.ManagerExistenciaFiliais();
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
+                                CategoriasMasterDetailPageMaster.menuLateral.ManagerExistenciaFiliais();
                         
                     }
                 }
@@ -174,9 +174,9 @@ namespace Mercado
                             StorageEmpresa.TelefoneCelularLoja = telefones.CelularTelefone;
                             StorageEmpresa.TelefoneLoja = telefones.FixoTelefone;
 
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
                             {
-                                CategoriasMasterDetailPageMaster.mainPage.SetLabelsInfoLoja();
+                                CategoriasMasterDetailPageMaster.menuLateral.SetLabelsInfoLoja();
                             }
                         }
                     }
@@ -209,17 +209,17 @@ namespace Mercado
                             // still shown and the parameters are still cleared.
                             switch (StorageNotificacaoPush.Pagina)
                             {
-                                case "MeusDados": CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusDados"); break;
-                                case "MeusEnderecos": CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusEnderecos"); break;
-                                case "MeusPedidos": CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusPedidos"); break;
-                                case "Receitas": CategoriasMasterDetailPageMaster.mainPage.AbreAppReceitas(); break;
-                                case "Churrasqueiro": CategoriasMasterDetailPageMaster.mainPage.AbreAppChurrasqueiro(); break;
-                                case "HorariosAtendimento": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("HorariosAtendimento"); break;
-                                case "HorariosEntrega": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("HorariosEntrega"); break;
-                                case "TaxaEntrega": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("TaxaEntrega"); break;
-                                case "FormasPagamento": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("FormasPagamento"); break;
-                                case "ValorMinimoCompra": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("ValorMinimoCompra"); break;
-                                case "CidadesAtendidas": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("CidadesAtendidas"); break;
+                                case "MeusDados": CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusDados"); break;
+                                case "MeusEnderecos": CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusEnderecos"); break;
+                                case "MeusPedidos": CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusPedidos"); break;
+                                case "Receitas": CategoriasMasterDetailPageMaster.menuLateral.AbreAppReceitas(); break;
+                                case "Churrasqueiro": CategoriasMasterDetailPageMaster.menuLateral.AbreAppChurrasqueiro(); break;
+                                case "HorariosAtendimento": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("HorariosAtendimento"); break;
+                                case "HorariosEntrega": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("HorariosEntrega"); break;
+                                case "TaxaEntrega": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("TaxaEntrega"); break;
+                                case "FormasPagamento": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("FormasPagamento"); break;
+                                case "ValorMinimoCompra": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("ValorMinimoCompra"); break;
+                                case "CidadesAtendidas": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("CidadesAtendidas"); break;
                             }
                         }
                         else if (StorageNotificacaoPush.PaginaComParametro.Length > 0)
@@ -233,7 +233,7 @@ namespace Mercado
                                 if (param[0] == "MostrarUmPedido")
                                 {
                                     MeusPedidos_Page.IdPedido = int.Parse(param[1].ToString());
-                                    CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusPedidos");
+                                    CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusPedidos");
                                 }
                             }
                             catch (Exception ex)
@@ -275,14 +275,14 @@ namespace Mercado
 
                                     case "Departamento":
                                         int idDepartamento = int.Parse(param[1].ToString());
-                                        EntidadeDepartamento departamento = CategoriasMasterDetailPageMaster.mainPage.GetDepartamento(idDepartamento);
+                                        EntidadeDepartamento departamento = CategoriasMasterDetailPageMaster.menuLateral.GetDepartamento(idDepartamento);
 
                                         // A department id that the master page does not know opens
                                         // nothing.
                                         if (departamento == null)
                                             break;
 
-                                        CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(departamento.CodDepartamento, departamento.NomeDepartamento);
+                                        CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(departamento.CodDepartamento, departamento.NomeDepartamento);
                                         break;
 
                                     case "Grupo":
@@ -333,9 +333,9 @@ namespace Mercado
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        if (CategoriasMasterDetailPageMaster.mainPage != null)
+                        if (CategoriasMasterDetailPageMaster.menuLateral != null)
                         {
-                            CategoriasMasterDetailPageMaster.mainPage.SetQuantidadeMensagemNaoLida();
+                            CategoriasMasterDetailPageMaster.menuLateral.SetQuantidadeMensagemNaoLida();
                         }
                         return;
                     });
@@ -355,7 +355,7 @@ namespace Mercado
             }
 
             if(IsCategoriasMasterDetailPageMasterNaoNull())
-                CategoriasMasterDetailPageMaster.mainPage.GerenciaUsuarioToSendPage();
+                CategoriasMasterDetailPageMaster.menuLateral.GerenciaUsuarioToSendPage();
 
             return false;
         }

@@ -90,10 +90,10 @@ namespace Mercado
             // handling and shows its message.
             if (StorageUsuario.UserID == "")
             {
-                if (CategoriasMasterDetailPageMaster.mainPage != null)
+                if (CategoriasMasterDetailPageMaster.menuLateral != null)
                 {
                     // Gerencir ao iniciar o app a primeira vez
-                    CategoriasMasterDetailPageMaster.mainPage.GerenciaUsuarioToSendPage();
+                    CategoriasMasterDetailPageMaster.menuLateral.GerenciaUsuarioToSendPage();
                     MensagemMenuLateral();
                 }
                 else
@@ -262,19 +262,19 @@ namespace Mercado
                     {
                         // A null result means the "result" field could not be read into a list of
                         // products. This is reported the same way as a thrown exception.
-                        List<EntidadeProduto> json = JsonManager.DeserializeObject<List<EntidadeProduto>>(e.Result, "result") as List<EntidadeProduto>;
+                        List<EntidadeProduto> favoritos = JsonManager.DeserializeObject<List<EntidadeProduto>>(e.Result, "result") as List<EntidadeProduto>;
 
-                        if (json != null)
+                        if (favoritos != null)
                         {
                             // A non-empty list shows the favourites on the second page. An empty
                             // list returns to home when no department is selected, or reloads the
                             // current department otherwise, and then tells the user.
-                            if (json.Count > 0)
+                            if (favoritos.Count > 0)
                             {
                                 // The scroll is reset and the paging state is restarted before
                                 // loading, so the new list starts from its first row.
                                 paginacao_ScrollView.ScrollToAsync(0, 0, false);
-                                ObservableCollection<Produto> listProduto = Cast(json);
+                                ObservableCollection<Produto> listProduto = Cast(favoritos);
 
                                 StartVejaMais(new ProdutoGridControl("Favoritos", Color.Purple, false), true);
                                 SecondLayout.IsVisible = true;
@@ -400,8 +400,8 @@ namespace Mercado
                 {
                     try
                     {
-                        bool json = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
-                        if (!json)
+                        bool adicionado = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
+                        if (!adicionado)
                         {
                             DisplayAlert("Atenção", "Não foi possível adicionar o produto aos FAVORITOS.", "Ok");
                         }
@@ -451,8 +451,8 @@ namespace Mercado
         {
             try
             {
-                bool json = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
-                if (json)
+                bool removido = (bool)JsonManager.DeserializeObject<bool>(e.Result, "result");
+                if (removido)
                 {
                     // The favourites list is fetched again only while it is the page being shown,
                     // so the item just removed disappears. Otherwise the progress dialog is simply

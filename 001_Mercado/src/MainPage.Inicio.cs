@@ -393,11 +393,11 @@ namespace Mercado
         /// Only products with a positive quantity are added. Its total is recalculated before it
         /// is handed to the cart; the dialog's product (this.produto) is left as it is.
         /// </summary>
-        void ManagerProdutoAddSalve(Grid MainGrid_Click, Models.Produto produto)
+        void ManagerProdutoAddSalve(Grid itemGrid, Models.Produto produto)
         {
             if (produto.Qtd > 0)
             {
-                MainGrid_Click.BackgroundColor = ItemGridContainer.BackgroundColor;
+                itemGrid.BackgroundColor = ItemGridContainer.BackgroundColor;
                 produto.CalculaPrecoTotal();
                 ManagerCarrinho.AddProdutoCarrinho(produto);
             }
@@ -463,12 +463,12 @@ namespace Mercado
                     {
                         RecuperarProdutosHomeAsync();
                     }
-                    else if (CategoriasMasterDetailPageMaster.mainPage != null)
+                    else if (CategoriasMasterDetailPageMaster.menuLateral != null)
                     {
                         paginacao_ScrollView.Margin = new Thickness(0, -6, 0, 0);
                         AppData.StartMain();
                         produtoViewModel = AppData.produtoViewModel;
-                        CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(Storage.CodigoDepartamento, StorageEmpresa.NomeLoja);
+                        CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(Storage.CodigoDepartamento, StorageEmpresa.NomeLoja);
                     }
                 });
             }).Start();
@@ -698,9 +698,9 @@ namespace Mercado
 
         void Filiais_TapGestureRecognizer_OnTapped(object sender, EventArgs e)
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
-                CategoriasMasterDetailPageMaster.mainPage.AbrirPaginaFiliais();
+                CategoriasMasterDetailPageMaster.menuLateral.AbrirPaginaFiliais();
                 return;
             }
 
@@ -796,7 +796,7 @@ namespace Mercado
                 if (ManagerCarrinho.GetCountProduto_Carrinho() > 0)
                 {
                     IsNavigation = true;
-                    CategoriasMasterDetailPageMaster.mainPage.ShowCarrinho();
+                    CategoriasMasterDetailPageMaster.menuLateral.ShowCarrinho();
                 }
                 else
                 {
@@ -826,9 +826,9 @@ namespace Mercado
                         // login flow instead of favorites.
                         if (StorageUsuario.UserID == "")
                         {
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
                             {
-                                CategoriasMasterDetailPageMaster.mainPage.GerenciaUsuarioToSendPage();
+                                CategoriasMasterDetailPageMaster.menuLateral.GerenciaUsuarioToSendPage();
                                 return;
                             }
 

@@ -57,7 +57,7 @@ namespace Mercado
                     FavoritoProduto_Dialog_Image.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => FavoritoProduto_OnImageClicked()) });
                     DeletaProduto_Dialog_Image.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => RemoveProduto_OnImageClicked()) });
 
-                    //SearchBox
+                    //SearchBar
                     BackButton_Pesquisa_StackLayout.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => HideSearchControl()) });
                     
                 });
@@ -107,8 +107,8 @@ namespace Mercado
                 // user is sent to the account page through the master page, if that page exists.
                 if (StorageUsuario.UserID == string.Empty)
                 {
-                    if (CategoriasMasterDetailPageMaster.mainPage != null)
-                        CategoriasMasterDetailPageMaster.mainPage.GerenciaUsuarioToSendPage();
+                    if (CategoriasMasterDetailPageMaster.menuLateral != null)
+                        CategoriasMasterDetailPageMaster.menuLateral.GerenciaUsuarioToSendPage();
                     else
                         DisplayAlert(StorageEmpresa.NomeLoja, "Não foi possível recuperar o recurso solicitado.", "ok");
                 }
@@ -442,10 +442,10 @@ namespace Mercado
         /// </summary>
         private void Pesquisar_PorDepartamento_Acougue()
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 Modelo_PorDepartamento_Acougue();
-                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 RecuperarGrupos_Web();
             }
         }
@@ -481,10 +481,10 @@ namespace Mercado
         }
         private void Pesquisar_PorDepartamento_Bazar()
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 Modelo_PorDepartamento_Bazar();
-                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 RecuperarGrupos_Web();
             }
         }
@@ -653,10 +653,10 @@ namespace Mercado
         }
         private void Pesquisar_PorDepartamento_HigieneBeleza()
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 Modelo_PorDepartamento_HigieneBeleza();
-                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 RecuperarGrupos_Web();
             }
         }
@@ -698,7 +698,7 @@ namespace Mercado
         /// </summary>
         private void PesquisaPorDepartamentoHortifruti(int IndexPalavraEncontrada)
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 // Title and grid state are set before branching, so both paths open department 2.
                 this.Title = "Hortifruti";
@@ -724,7 +724,7 @@ namespace Mercado
                 }
                 else
                 {
-                    CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                    CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 }
             }
         }
@@ -738,10 +738,10 @@ namespace Mercado
         }
         private void Pesquisar_PorDepartamento_Infantil()
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 Modelo_PorDepartamento_Infantil();
-                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 RecuperarGrupos_Web();
             }
         }
@@ -755,10 +755,10 @@ namespace Mercado
         }
         private void Pesquisar_PorDepartamento_Limpeza()
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 Modelo_PorDepartamento_Limpeza();
-                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 RecuperarGrupos_Web();
             }
         }
@@ -818,10 +818,10 @@ namespace Mercado
         }
         private void Pesquisar_PorDepartamento_MerceariaAlimentos()
         {
-            if (CategoriasMasterDetailPageMaster.mainPage != null)
+            if (CategoriasMasterDetailPageMaster.menuLateral != null)
             {
                 Modelo_PorDepartamento_MerceariaAlimentos();
-                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(AppData.produtoGridControl.IdDepartamento, AppData.produtoGridControl.Nomegrupo);
                 RecuperarGrupos_Web();
             }
         }

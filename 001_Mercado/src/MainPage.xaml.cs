@@ -43,12 +43,12 @@ namespace Mercado
 
         private void Back_Caroussel_ButtonGrid_Clicked()
         {
-            Caroussel_ImageControl.Source = carrousel.GetBackUrl().Source;
+            Caroussel_ImageControl.Source = carrousel.GetBackBanner().Source;
         }
 
         private void Next_Caroussel_ButtonGrid_Clicked()
         {
-            Caroussel_ImageControl.Source = carrousel.GetNextUrl().Source;
+            Caroussel_ImageControl.Source = carrousel.GetNextBanner().Source;
         }
         
         private void BannerMainCarrousel(int TimeNextBanner)
@@ -60,7 +60,7 @@ namespace Mercado
 
             if (IsBanners)
             {
-                Caroussel_ImageControl.Source = carrousel.GetFistBanner().Source;
+                Caroussel_ImageControl.Source = carrousel.GetFirstBanner().Source;
                 
                 // With exactly one banner, the method returns before the timer is created, so
                 // nothing rotates and the arrows stay hidden.
@@ -81,7 +81,7 @@ namespace Mercado
                     // there.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Caroussel_ImageControl.Source = carrousel.GetNextUrl().Source;
+                        Caroussel_ImageControl.Source = carrousel.GetNextBanner().Source;
                     });
 
                     return true;
@@ -121,11 +121,11 @@ namespace Mercado
 
                                             // If the department cannot be resolved, the banner
                                             // falls back to opening its URL.
-                                            var departamento = CategoriasMasterDetailPageMaster.mainPage.GetDepartamento(retornoBanner.Evento.ParamentroInt);
+                                            var departamento = CategoriasMasterDetailPageMaster.menuLateral.GetDepartamento(retornoBanner.Evento.ParamentroInt);
 
                                             if (departamento != null)
                                             {
-                                                CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(departamento.CodDepartamento, departamento.NomeDepartamento);
+                                                CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(departamento.CodDepartamento, departamento.NomeDepartamento);
                                             }
                                             else
                                             {
@@ -265,7 +265,7 @@ namespace Mercado
 
         private bool IsCategoriasMasterDetailPageMasterNaoNull()
         {
-            return CategoriasMasterDetailPageMaster.mainPage != null;
+            return CategoriasMasterDetailPageMaster.menuLateral != null;
         }
         
         /// <summary>
@@ -275,7 +275,7 @@ namespace Mercado
         {
             if (IsCategoriasMasterDetailPageMasterNaoNull())
             {
-                CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente(pagina);
+                CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente(pagina);
             }
             else
             {

@@ -360,7 +360,7 @@ namespace Mercado
             // Exibe tela em branco cobrindo a tela
             Progress_Dialog.IsVisible = status;
 
-            // Exibe ProgressIndicator
+            // Exibe ActivityIndicator
             Load_ActivityIndicator.IsRunning = status;
         }
 

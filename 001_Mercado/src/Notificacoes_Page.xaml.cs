@@ -164,8 +164,8 @@ namespace Mercado {
             Thread thread = new Thread(() => {
                 Device.BeginInvokeOnMainThread(() => {
                     // Atualizando a quantidade de mensagens na HomePage
-                    if(CategoriasMasterDetailPageMaster.mainPage != null) {
-                        CategoriasMasterDetailPageMaster.mainPage.SetQuantidadeMensagemNaoLida(quantidade);
+                    if(CategoriasMasterDetailPageMaster.menuLateral != null) {
+                        CategoriasMasterDetailPageMaster.menuLateral.SetQuantidadeMensagemNaoLida(quantidade);
                     }
                 });
             }) { IsBackground = true };

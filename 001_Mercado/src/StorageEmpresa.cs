@@ -79,7 +79,7 @@ namespace Mercado
         /// Uf "PR" makes Difuso return 0 until a real address is saved.
         /// </summary>
         public static readonly string enderecoEmpresaDefault =
-           Endereco.GetEnderecoFromJsonString(new Endereco
+           Endereco.GetJsonStringFromEndereco(new Endereco
            {
                Id = 70402,
                Cep = "00000-000",

@@ -347,9 +347,9 @@ namespace Churrasqueiro
     /// </summary>
     private void AddValueItemChurrasco(string nome, string valor, string unidadeMedida)
     {
-      var itemCarne = Churrasqueiro_ListaItens_Page.lista.FirstOrDefault(p => p.Nome == nome);
-      if (itemCarne != null)
-        itemCarne.Value = $"{valor} {unidadeMedida}";
+      var item = Churrasqueiro_ListaItens_Page.lista.FirstOrDefault(p => p.Nome == nome);
+      if (item != null)
+        item.Value = $"{valor} {unidadeMedida}";
     }
     /// <summary>
     /// An item missing from the list counts as not selected.
