@@ -249,19 +249,19 @@ namespace Mercado
 
                 for (int c = 0; c < secaoProdutos.Count; c++)
                 {
-                    if (secaoProdutos[c].CodOfertaSecao == -3)
+                    if (secaoProdutos[c].CodOfertaSecao == (int)Constantes.TipoOfertasSecaoDepartamento.ATACADO)
                     {
                         IsOfertaAtacado = true;
                     }
-                    else if (secaoProdutos[c].CodOfertaSecao == -2)
+                    else if (secaoProdutos[c].CodOfertaSecao == (int)Constantes.TipoOfertasSecaoDepartamento.CLUBE)
                     {
                         IsOfertaClube = true;
                     }
-                    else if (secaoProdutos[c].CodOfertaSecao == -1)
+                    else if (secaoProdutos[c].CodOfertaSecao == (int)Constantes.TipoOfertasSecaoDepartamento.EXCLUSIVAS)
                     {
                         IsOfertaExclusivo = true;
                     }
-                    else if (secaoProdutos[c].SecaoIsOfertas && secaoProdutos[c].CodOfertaSecao == 0)
+                    else if (secaoProdutos[c].SecaoIsOfertas && secaoProdutos[c].CodOfertaSecao == (int)Constantes.TipoOfertasSecaoDepartamento.OFERTAS)
                     {
                         IsOfertaGrupo = true;
                     }

@@ -318,9 +318,7 @@ namespace Mercado
 
         private void EnviarPedido_Web()
         {
-            var CheckConnection = CrossConnectivity.Current.IsConnected;
-
-            if (CheckConnection)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 DialogProgress(true);
 
@@ -407,9 +405,7 @@ namespace Mercado
 
         private void RecuperarTaxaEntrega_Web()
         {
-            var CheckConnection = CrossConnectivity.Current.IsConnected;
-
-            if (CheckConnection)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 Thread thr = new Thread(() =>
                 {
@@ -493,9 +489,7 @@ namespace Mercado
 
         private void EnviarComentarioPedido_Web()
         {
-            var CheckConnection = CrossConnectivity.Current.IsConnected;
-
-            if (CheckConnection)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 Thread thr = new Thread(() =>
                 {

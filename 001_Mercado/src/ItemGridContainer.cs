@@ -51,8 +51,8 @@ namespace Mercado
             this.PrecoAntigo = (Label)((Grid)precoMainContent.Children[0]).Children[1];
             // An optional Label before the info area moves it down by one position.
             this.Container_Info = (StackLayout)second.Children[second.Children[index + 3] is Label ? index + 4 : index + 3];
-            this.Quantidade_Label = (Label)((StackLayout)Container_Info).Children[0];
-            Label lb = (Label)((StackLayout)Container_Info).Children[1];
+            this.Quantidade_Label = (Label)Container_Info.Children[0];
+            Label lb = (Label)Container_Info.Children[1];
             this.SetId(lb);
         }
 

@@ -59,7 +59,7 @@ namespace Mercado
                 {
                     try
                     {
-                        EntidadeStatusEmpresa status = JsonManager.DeserializeObject<EntidadeStatusEmpresa>((string)e.Result, "result") as EntidadeStatusEmpresa;
+                        EntidadeStatusEmpresa status = JsonManager.DeserializeObject<EntidadeStatusEmpresa>(e.Result, "result") as EntidadeStatusEmpresa;
 
                         // A null status means the response could not be read as a status. Phones
                         // and club info are still loaded in that case, as if the store were
@@ -167,7 +167,7 @@ namespace Mercado
                 {
                     try
                     {
-                        EntidadeTelefone telefones = JsonManager.DeserializeObject<EntidadeTelefone>((string)e.Result, "result") as EntidadeTelefone;
+                        EntidadeTelefone telefones = JsonManager.DeserializeObject<EntidadeTelefone>(e.Result, "result") as EntidadeTelefone;
 
                         if (telefones != null)
                         {
@@ -232,7 +232,7 @@ namespace Mercado
                                 string[] param = StorageNotificacaoPush.PaginaComParametro.Split(';');
                                 if (param[0] == "MostrarUmPedido")
                                 {
-                                    MeusPedidos_Page.IdPedido = int.Parse(param[1].ToString());
+                                    MeusPedidos_Page.IdPedido = int.Parse(param[1]);
                                     CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusPedidos");
                                 }
                             }
@@ -250,7 +250,7 @@ namespace Mercado
                                 // non-numeric field throws, and the exception is swallowed, so
                                 // nothing opens.
                                 string[] param = StorageNotificacaoPush.ProdutoOferta.Split(';');
-                                RecuperarTodasOfertas_Web(int.Parse(param[1].ToString()));
+                                RecuperarTodasOfertas_Web(int.Parse(param[1]));
                             }
                             catch (Exception ex)
                             {
@@ -269,12 +269,12 @@ namespace Mercado
                                 switch (param[0])
                                 {
                                     case "UmProdutoEspecifico":
-                                        long idProduto = long.Parse(param[1].ToString());
+                                        long idProduto = long.Parse(param[1]);
                                         RecuperarUmProduto_Web(0, idProduto);
                                         break;
 
                                     case "Departamento":
-                                        int idDepartamento = int.Parse(param[1].ToString());
+                                        int idDepartamento = int.Parse(param[1]);
                                         EntidadeDepartamento departamento = CategoriasMasterDetailPageMaster.menuLateral.GetDepartamento(idDepartamento);
 
                                         // A department id that the master page does not know opens
@@ -286,7 +286,7 @@ namespace Mercado
                                         break;
 
                                     case "Grupo":
-                                        int idGrupo = int.Parse(param[1].ToString());
+                                        int idGrupo = int.Parse(param[1]);
                                         // The auxiliary group name is set before the request, so
                                         // the group view gets this title.
                                         AppData.produtoGridControl.NomegrupoAux = "Produtos";
@@ -385,7 +385,7 @@ namespace Mercado
                         {
                             try
                             {
-                                List<EntidadeSecaoProdutos> produtos = JsonManager.DeserializeObject<List<EntidadeSecaoProdutos>>((string)e.Result, "result") as List<EntidadeSecaoProdutos>;
+                                List<EntidadeSecaoProdutos> produtos = JsonManager.DeserializeObject<List<EntidadeSecaoProdutos>>(e.Result, "result") as List<EntidadeSecaoProdutos>;
 
                                 // Only a readable list hides the progress dialog. On a null result
                                 // or an exception the dialog stays open while the alert is shown.
@@ -539,7 +539,7 @@ namespace Mercado
                         {
                             try
                             {
-                                List<EntidadeProduto> produtos = JsonManager.DeserializeObject<List<EntidadeProduto>>((string)e.Result, "result") as List<EntidadeProduto>;
+                                List<EntidadeProduto> produtos = JsonManager.DeserializeObject<List<EntidadeProduto>>(e.Result, "result") as List<EntidadeProduto>;
 
                                 if (produtos != null)
                                 {

@@ -97,7 +97,7 @@ namespace Mercado
         /// </summary>
         private bool IsMostrarBarraOfertaEspecial(decimal porcentagemDesconto)
         {
-            return porcentagemDesconto <= 4 ? true : false;
+            return porcentagemDesconto <= Minimo_PorcentagemDescontoOferta ? true : false;
         }
 
         readonly MainCarrousel carrousel = new MainCarrousel();

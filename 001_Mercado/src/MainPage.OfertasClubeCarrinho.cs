@@ -290,7 +290,7 @@ namespace Mercado
 
                     // A null club means the terms could not be loaded. The flag is reset so the
                     // user can be asked again.
-                    EntidadeClube clube = (EntidadeClube)result as EntidadeClube;
+                    EntidadeClube clube = (EntidadeClube)result;
                     if (clube != null)
                     {
                         // The terms text is passed on as received, with no check for empty text.

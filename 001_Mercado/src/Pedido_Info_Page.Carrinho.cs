@@ -544,7 +544,7 @@ namespace Mercado
          Data_label.Text = pedido.DataPedido;
 
          // A status of -1 with a non-empty reason shows the cancellation panel.
-         if (pedido.StatusPedido == -1 && !string.IsNullOrEmpty(pedido.MotivoCancelamento))
+         if (pedido.StatusPedido == (int)StatusPedido.Cancelado && !string.IsNullOrEmpty(pedido.MotivoCancelamento))
          {
             MotivoCancelamento_StackLayout.IsVisible = true;
             MotivoCancelamento_Valor_label.Text = pedido.MotivoCancelamento;

@@ -41,8 +41,8 @@ namespace Mercado
         /// </summary>
         public static int ControlaEntregaRetirada
         {
-            get { return Plugin.Settings.CrossSettings.Current.GetValueOrDefault("controlaEntregaRetirada_key", (int)0); }
-            set { Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("controlaEntregaRetirada_key", (int)value); }
+            get { return Plugin.Settings.CrossSettings.Current.GetValueOrDefault("controlaEntregaRetirada_key", 0); }
+            set { Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("controlaEntregaRetirada_key", value); }
         }
 
         #endregion CategoriaApp

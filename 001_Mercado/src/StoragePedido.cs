@@ -18,7 +18,7 @@ namespace Mercado
         public static int IdCarrinho
         {
             // 0 means no cart has been saved.
-            get { return AppSettings.GetValueOrDefault("idCarrinho_key", (int)0); }
+            get { return AppSettings.GetValueOrDefault("idCarrinho_key", 0); }
             set { AppSettings.AddOrUpdateValue("idCarrinho_key", value); }
         }
 

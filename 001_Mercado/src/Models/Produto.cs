@@ -155,7 +155,7 @@ namespace Mercado.Models
                 if ((decimal)QtdInicial < KilogramaDefault)
                     subto = preco / (KilogramaDefault / (decimal)this.QtdInicial);
                 else
-                    subto = (decimal)preco * ((decimal)QtdInicial / KilogramaDefault);
+                    subto = preco * ((decimal)QtdInicial / KilogramaDefault);
 
                 PrecoTotal = p * subto;
 
@@ -183,7 +183,7 @@ namespace Mercado.Models
                 if ((decimal)QtdInicial < KilogramaDefault)
                     subto = preco / (KilogramaDefault / (decimal)this.QtdInicial);
                 else
-                    subto = (decimal)preco * ((decimal)QtdInicial / KilogramaDefault);
+                    subto = preco * ((decimal)QtdInicial / KilogramaDefault);
 
                 precoTotal = p * subto;
 
