@@ -24,22 +24,21 @@ namespace Mercado
             // the page layout.
             BackgroundColor = Stylesheet.DefaultBackgroundColor;
             this.Foto = new Image() { Source = prod.UrlFoto };
-            // The label properties are not created in this constructor, so this assignment relies
-            // on them already existing.
-            this.NomeProduto.Text = prod.NomeProduto;
-            this.Preco.Text = prod.Preco.ToString("C");
-            this.PrecoAntigo.Text = "R$ " + prod.PrecoAntigo;
-            Quantidade_Label.Text = prod.Qtd.ToString();
+            // The label properties are created in this constructor from the product data.
+            this.NomeProduto = new Label() { Text = prod.NomeProduto };
+            this.Preco = new Label() { Text = prod.Preco.ToString("C") };
+            this.PrecoAntigo = new Label() { Text = "R$ " + prod.PrecoAntigo };
+            Quantidade_Label = new Label() { Text = prod.Qtd.ToString() };
             Label lb = new Label() { Text = prod.Id.ToString() };
             this.SetId(lb);
             this.SetObjetcProduto(prod);
             this.SetObjectInControl();
         }
 
-        public ItemGridContainer(Grid fist, StackLayout second)
+        public ItemGridContainer(Grid container, StackLayout second)
         {
             BackgroundColor = Stylesheet.DefaultBackgroundColor;
-            this.Container = fist;
+            this.Container = container;
             this.ContainerProduto_Main = second;
 
             // The photo grid sits at child 0 or 1, and all the later positions are offsets from
@@ -52,8 +51,8 @@ namespace Mercado
             this.PrecoAntigo = (Label)((Grid)precoMainContent.Children[0]).Children[1];
             // An optional Label before the info area moves it down by one position.
             this.Container_Info = (StackLayout)second.Children[second.Children[index + 3] is Label ? index + 4 : index + 3];
-            this.Quantidade_Label = (Label)((StackLayout)Container_Info).Children[0];
-            Label lb = (Label)((StackLayout)Container_Info).Children[1];
+            this.Quantidade_Label = (Label)Container_Info.Children[0];
+            Label lb = (Label)Container_Info.Children[1];
             this.SetId(lb);
         }
 

@@ -3,7 +3,7 @@ using Xunit;
 namespace Mercado.Tests
 {
     /// <summary>
-    /// Meus pedidos, um pedido, cancelar, refazer, notificações e push (issue 13), como Ana (semeada: pedidos 1001 entregue,
+    /// Meus pedidos, um pedido, cancelar, refazer, notificações e push, como Ana (semeada: pedidos 1001 entregue,
     /// 1002 cancelado; três notificações não lidas).
     /// </summary>
     public class PedidosTests
@@ -134,6 +134,8 @@ namespace Mercado.Tests
             tela = app.Executar("push Produto=Pesquisa;arroz Mensagem=Oferta");
             Assert.StartsWith("== MainPage \"Resultado\"", tela);
             Assert.Contains("ALERT \"Mercado Modelo Boa Vista\" \"Oferta\"", tela);
+            // An order push with no order number opens nothing.
+            Assert.StartsWith("== MainPage \"Resultado\"", app.Executar("push PaginaParametro=MostrarUmPedido"));
             Assert.Empty(app.Erros);
         }
     }

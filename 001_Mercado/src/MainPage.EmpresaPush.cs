@@ -59,7 +59,7 @@ namespace Mercado
                 {
                     try
                     {
-                        EntidadeStatusEmpresa status = JsonManager.DeserializeObject<EntidadeStatusEmpresa>((string)e.Result, "result") as EntidadeStatusEmpresa;
+                        EntidadeStatusEmpresa status = JsonManager.DeserializeObject<EntidadeStatusEmpresa>(e.Result, "result") as EntidadeStatusEmpresa;
 
                         // A null status means the response could not be read as a status. Phones
                         // and club info are still loaded in that case, as if the store were
@@ -83,8 +83,8 @@ namespace Mercado
                             {
                                 // An inactive store is reported only when the master page exists.
                                 // Otherwise the inactive status is dropped without any notice.
-                                if(CategoriasMasterDetailPageMaster.mainPage != null)
-                                    CategoriasMasterDetailPageMaster.mainPage.ShowPageFilialStatusInativo(status);
+                                if(CategoriasMasterDetailPageMaster.menuLateral != null)
+                                    CategoriasMasterDetailPageMaster.menuLateral.ShowPageFilialStatusInativo(status);
                             }
                         }
                         else
@@ -117,8 +117,8 @@ namespace Mercado
                         // leaves IsFilials unchanged.
                         Storage.IsFilials = await http.GetBoolHttpAsync("Empresa.svc/isEmpresaPossuiFiliais?codEmpresa=" + Storage.IdEmpresaPrincipal.ToString());
 
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
-                                CategoriasMasterDetailPageMaster.mainPage.ManagerExistenciaFiliais();
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
+                                CategoriasMasterDetailPageMaster.menuLateral.ManagerExistenciaFiliais();
                         
                     }
                 }
@@ -167,16 +167,16 @@ namespace Mercado
                 {
                     try
                     {
-                        EntidadeTelefone telefones = JsonManager.DeserializeObject<EntidadeTelefone>((string)e.Result, "result") as EntidadeTelefone;
+                        EntidadeTelefone telefones = JsonManager.DeserializeObject<EntidadeTelefone>(e.Result, "result") as EntidadeTelefone;
 
                         if (telefones != null)
                         {
                             StorageEmpresa.TelefoneCelularLoja = telefones.CelularTelefone;
                             StorageEmpresa.TelefoneLoja = telefones.FixoTelefone;
 
-                            if (CategoriasMasterDetailPageMaster.mainPage != null)
+                            if (CategoriasMasterDetailPageMaster.menuLateral != null)
                             {
-                                CategoriasMasterDetailPageMaster.mainPage.SetLabelsInfoLoja();
+                                CategoriasMasterDetailPageMaster.menuLateral.SetLabelsInfoLoja();
                             }
                         }
                     }
@@ -209,17 +209,17 @@ namespace Mercado
                             // still shown and the parameters are still cleared.
                             switch (StorageNotificacaoPush.Pagina)
                             {
-                                case "MeusDados": CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusDados"); break;
-                                case "MeusEnderecos": CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusEnderecos"); break;
-                                case "MeusPedidos": CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusPedidos"); break;
-                                case "Receitas": CategoriasMasterDetailPageMaster.mainPage.AbreAppReceitas(); break;
-                                case "Churrasqueiro": CategoriasMasterDetailPageMaster.mainPage.AbreAppChurrasqueiro(); break;
-                                case "HorariosAtendimento": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("HorariosAtendimento"); break;
-                                case "HorariosEntrega": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("HorariosEntrega"); break;
-                                case "TaxaEntrega": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("TaxaEntrega"); break;
-                                case "FormasPagamento": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("FormasPagamento"); break;
-                                case "ValorMinimoCompra": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("ValorMinimoCompra"); break;
-                                case "CidadesAtendidas": CategoriasMasterDetailPageMaster.mainPage.AbreHorariosTaxas("CidadesAtendidas"); break;
+                                case "MeusDados": CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusDados"); break;
+                                case "MeusEnderecos": CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusEnderecos"); break;
+                                case "MeusPedidos": CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusPedidos"); break;
+                                case "Receitas": CategoriasMasterDetailPageMaster.menuLateral.AbreAppReceitas(); break;
+                                case "Churrasqueiro": CategoriasMasterDetailPageMaster.menuLateral.AbreAppChurrasqueiro(); break;
+                                case "HorariosAtendimento": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("HorariosAtendimento"); break;
+                                case "HorariosEntrega": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("HorariosEntrega"); break;
+                                case "TaxaEntrega": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("TaxaEntrega"); break;
+                                case "FormasPagamento": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("FormasPagamento"); break;
+                                case "ValorMinimoCompra": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("ValorMinimoCompra"); break;
+                                case "CidadesAtendidas": CategoriasMasterDetailPageMaster.menuLateral.AbreHorariosTaxas("CidadesAtendidas"); break;
                             }
                         }
                         else if (StorageNotificacaoPush.PaginaComParametro.Length > 0)
@@ -227,11 +227,18 @@ namespace Mercado
                             // The expected format is "MostrarUmPedido;id". For example,
                             // "MostrarUmPedido;42" sets IdPedido to 42 before the orders page
                             // opens. Any fields past the second are ignored.
-                            string[] param = StorageNotificacaoPush.PaginaComParametro.Split(';');
-                            if (param[0] == "MostrarUmPedido")
+                            try
                             {
-                                MeusPedidos_Page.IdPedido = int.Parse(param[1].ToString());
-                                CategoriasMasterDetailPageMaster.mainPage.AbreDadosCliente("MeusPedidos");
+                                string[] param = StorageNotificacaoPush.PaginaComParametro.Split(';');
+                                if (param[0] == "MostrarUmPedido")
+                                {
+                                    MeusPedidos_Page.IdPedido = int.Parse(param[1]);
+                                    CategoriasMasterDetailPageMaster.menuLateral.AbreDadosCliente("MeusPedidos");
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+
                             }
                             
                         }
@@ -243,7 +250,7 @@ namespace Mercado
                                 // non-numeric field throws, and the exception is swallowed, so
                                 // nothing opens.
                                 string[] param = StorageNotificacaoPush.ProdutoOferta.Split(';');
-                                RecuperarTodasOfertas_Web(int.Parse(param[1].ToString()));
+                                RecuperarTodasOfertas_Web(int.Parse(param[1]));
                             }
                             catch (Exception ex)
                             {
@@ -262,24 +269,24 @@ namespace Mercado
                                 switch (param[0])
                                 {
                                     case "UmProdutoEspecifico":
-                                        long idProduto = long.Parse(param[1].ToString());
+                                        long idProduto = long.Parse(param[1]);
                                         RecuperarUmProduto_Web(0, idProduto);
                                         break;
 
                                     case "Departamento":
-                                        int idDepartamento = int.Parse(param[1].ToString());
-                                        EntidadeDepartamento departamento = CategoriasMasterDetailPageMaster.mainPage.GetDepartamento(idDepartamento);
+                                        int idDepartamento = int.Parse(param[1]);
+                                        EntidadeDepartamento departamento = CategoriasMasterDetailPageMaster.menuLateral.GetDepartamento(idDepartamento);
 
                                         // A department id that the master page does not know opens
                                         // nothing.
                                         if (departamento == null)
                                             break;
 
-                                        CategoriasMasterDetailPageMaster.mainPage.AbreDepartamento(departamento.CodDepartamento, departamento.NomeDepartamento);
+                                        CategoriasMasterDetailPageMaster.menuLateral.AbreDepartamento(departamento.CodDepartamento, departamento.NomeDepartamento);
                                         break;
 
                                     case "Grupo":
-                                        int idGrupo = int.Parse(param[1].ToString());
+                                        int idGrupo = int.Parse(param[1]);
                                         // The auxiliary group name is set before the request, so
                                         // the group view gets this title.
                                         AppData.produtoGridControl.NomegrupoAux = "Produtos";
@@ -326,9 +333,9 @@ namespace Mercado
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        if (CategoriasMasterDetailPageMaster.mainPage != null)
+                        if (CategoriasMasterDetailPageMaster.menuLateral != null)
                         {
-                            CategoriasMasterDetailPageMaster.mainPage.SetQuantidadeMensagemNaoLida();
+                            CategoriasMasterDetailPageMaster.menuLateral.SetQuantidadeMensagemNaoLida();
                         }
                         return;
                     });
@@ -348,7 +355,7 @@ namespace Mercado
             }
 
             if(IsCategoriasMasterDetailPageMasterNaoNull())
-                CategoriasMasterDetailPageMaster.mainPage.GerenciaUsuarioToSendPage();
+                CategoriasMasterDetailPageMaster.menuLateral.GerenciaUsuarioToSendPage();
 
             return false;
         }
@@ -378,7 +385,7 @@ namespace Mercado
                         {
                             try
                             {
-                                List<EntidadeSecaoProdutos> produtos = JsonManager.DeserializeObject<List<EntidadeSecaoProdutos>>((string)e.Result, "result") as List<EntidadeSecaoProdutos>;
+                                List<EntidadeSecaoProdutos> produtos = JsonManager.DeserializeObject<List<EntidadeSecaoProdutos>>(e.Result, "result") as List<EntidadeSecaoProdutos>;
 
                                 // Only a readable list hides the progress dialog. On a null result
                                 // or an exception the dialog stays open while the alert is shown.
@@ -532,7 +539,7 @@ namespace Mercado
                         {
                             try
                             {
-                                List<EntidadeProduto> produtos = JsonManager.DeserializeObject<List<EntidadeProduto>>((string)e.Result, "result") as List<EntidadeProduto>;
+                                List<EntidadeProduto> produtos = JsonManager.DeserializeObject<List<EntidadeProduto>>(e.Result, "result") as List<EntidadeProduto>;
 
                                 if (produtos != null)
                                 {

@@ -318,9 +318,7 @@ namespace Mercado
 
         private void EnviarPedido_Web()
         {
-            var CheckConnection = CrossConnectivity.Current.IsConnected;
-
-            if (CheckConnection)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 DialogProgress(true);
 
@@ -407,9 +405,7 @@ namespace Mercado
 
         private void RecuperarTaxaEntrega_Web()
         {
-            var CheckConnection = CrossConnectivity.Current.IsConnected;
-
-            if (CheckConnection)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 Thread thr = new Thread(() =>
                 {
@@ -493,9 +489,7 @@ namespace Mercado
 
         private void EnviarComentarioPedido_Web()
         {
-            var CheckConnection = CrossConnectivity.Current.IsConnected;
-
-            if (CheckConnection)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 Thread thr = new Thread(() =>
                 {
@@ -572,11 +566,11 @@ namespace Mercado
         {
             try
             {
-                var entidadeVoucher = new BaseServer();
+                var server = new BaseServer();
 
                 // The voucher panel is shown only when the company has the module turned on; any
                 // failure hides it.
-                PainelVoucher_Grid.IsVisible = await entidadeVoucher.GetBoolHttpAsync("Empresa.svc/getStatusModuloVoucher?idEmpresa=" + StorageEmpresa.IdEmpresa);
+                PainelVoucher_Grid.IsVisible = await server.GetBoolHttpAsync("Empresa.svc/getStatusModuloVoucher?idEmpresa=" + StorageEmpresa.IdEmpresa);
             }
             catch (Exception)
             {
