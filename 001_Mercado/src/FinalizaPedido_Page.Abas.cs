@@ -692,12 +692,12 @@ namespace Mercado
         private string GetMensagemMensagemConcluindoPedido()
         {
             string mensagem = "As imagens são meramente ilustrativas.\n\n" +
-                          "Produto sujeito a disponibilidade de estoque.";
+                              "Produto sujeito a disponibilidade de estoque.";
 
             if (Storage.CodigoDepartamento == 0)
             {
                 mensagem += "\n\nOs produtos pesáveis podem sofrer variação de preço." +
-                        "\n\nProdutos retornáveis como: Garrafas pet, garrafas de vidro e etc.. São necessário no momento da entrega ou retirada. A indisponibilidade implica em variação no preço do produto.";
+                            "\n\nProdutos retornáveis como: Garrafas pet, garrafas de vidro e etc.. São necessário no momento da entrega ou retirada. A indisponibilidade implica em variação no preço do produto.";
             }
 
             return mensagem;
@@ -706,8 +706,8 @@ namespace Mercado
         private async void MensagemConcluindoPedido(string mensagemBotaoConcluirPedido)
         {
             bool confirmado = await this.DisplayAlert("CONCLUINDO PEDIDO",
-                                                GetMensagemMensagemConcluindoPedido(),
-                                                mensagemBotaoConcluirPedido, "Não");
+                                                      GetMensagemMensagemConcluindoPedido(),
+                                                      mensagemBotaoConcluirPedido, "Não");
 
             if (confirmado)
             {
