@@ -367,13 +367,13 @@ namespace Mercado
             double bottomOffset = (scroll.ContentSize.Height - scroll.ContentSize.Height / 1000) - scroll.Height;
             if (isScrolled && bottomOffset <= e.ScrollY)
             {
+                // isScrolled is cleared before the load is posted, so the Scrolled events that
+                // arrive until it runs do not start several loads for the same page.
+                isScrolled = false;
                 new Thread(() =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // isScrolled is cleared before the request so repeated Scrolled events
-                        // near the bottom do not start several loads for the same page.
-                        isScrolled = false;
                         if (CrossConnectivity.Current.IsConnected)
                         {
                             // A visible search bar means the list holds search results, so the
